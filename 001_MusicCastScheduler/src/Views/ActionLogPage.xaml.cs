@@ -1,0 +1,74 @@
+using MusicCastScheduler.Models;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MusicCastScheduler.Views
+{
+    [DesignTimeVisible(false)]
+    public partial class ActionLogPage : ContentPage
+    {
+        ActionLogViewModel viewModel;
+
+        public string SelectedDetailText { get; set; }
+
+        public ActionLogPage(ActionLogViewModel viewModel)
+        {
+            InitializeComponent();
+            BindingContext = this.viewModel = viewModel;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Run the "Latest" handler on every appearance so the newest entry shows first. The
+            // handler never reads its arguments, so nulls are fine.
+            ScrollToBottom_Clicked(null, null);
+        }
+
+        void ScrollToTop_Clicked(object sender, EventArgs e)
+        {
+            // First() throws on an empty sequence, so an empty log leaves the scroll position as
+            // it is.
+            if (viewModel.List.Count > 0)
+            {
+                var x = viewModel.List.First();
+                ItemListView.ScrollTo(x, ScrollToPosition.Start, false);
+            }
+        }
+
+        void ScrollToBottom_Clicked(object sender, EventArgs e)
+        {
+            // Last() throws on an empty sequence, so an empty log leaves the scroll position as it
+            // is.
+            if (viewModel.List.Count > 0)
+            {
+                var x = viewModel.List.Last();
+                ItemListView.ScrollTo(x, ScrollToPosition.MakeVisible, false);
+            }
+        }
+
+        void OnCollectionViewScrolled(object sender, ItemsViewScrolledEventArgs e)
+        {
+        }
+
+        void OnItemSelected(object sender, EventArgs e)
+        {
+            MCSendLog item = (MCSendLog)((BindableObject)sender).BindingContext;
+            SelectedDetailText = item.ResponseText + "\\r\\n" + item.DetailText;
+        }
+
+        void ItemListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            var item = (MCSendLog)e.SelectedItem;
+            // Clearing the selection raises ItemSelected with a null SelectedItem, so return
+            // without casting it.
+            if (item == null)
+                return;
+            SelectedDetailText = item.ResponseText + "\\r\\n" + item.DetailText;
+        }
+    }
+}

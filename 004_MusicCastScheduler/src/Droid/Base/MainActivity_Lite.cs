@@ -1,0 +1,67 @@
+using Android.App;
+using Android.Content.PM;
+using Android.Runtime;
+using Android.Support.Design.Widget;
+using Android.Views;
+using Android.Widget;
+using Android.OS;
+
+using Xamarin.Forms;
+using Android.Util;
+using Java.Net;
+using MusicCastScheduler.Lite;
+using MusicCastScheduler;
+using MusicCastScheduler.Device;
+using System.Net.NetworkInformation;
+using Android.App.Job;
+using MusicCastScheduler.Autofac;
+using MusicCastScheduler.Droid.Base;
+using Android.Content;
+using MusicCastScheduler.Droid.Base.Services;
+using Android.Support.V4.App;
+using static Android.Icu.Text.ListFormatter;
+using Android.Gms.Common.Apis;
+using Android.Locations;
+using Android.Gms.Location;
+using Android.Provider;
+
+namespace MusicCastScheduler.Droid.Base
+{
+    [Activity(Label = "MusicCast Scheduler Lite", Icon = "@mipmap/icon", Theme = "@style/MainTheme2", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]
+    public class MainActivity_Lite : MainActivity
+    {
+        /// <summary>
+        /// Hooks are set at construction, before the base activity runs any lifecycle code.
+        /// </summary>
+        public MainActivity_Lite()
+            : base()
+        {
+            EnsureInit(this);
+        }
+
+        public static void EnsureInit(Context context)
+        {
+            App.LogException = LogException;
+            // ??= keeps the first instance, so its notification factory always uses the context
+            // from the first call.
+            App.VersionFunctions ??= new LiteFunctions(() => new UserNotifications(context));
+        }
+
+        /// <summary>
+        /// Routes the base class's initialization through the same idempotent setup.
+        /// </summary>
+        protected override void Init(Context context)
+        {
+            EnsureInit(context);
+        }
+
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            // A new AdService is created on every OnCreate, built on the application context, and
+            // assigned before base.OnCreate runs.
+            LiteFunctions.AdService = new AdService(this.ApplicationContext);
+
+            base.OnCreate(savedInstanceState);
+        } // void OnCreate(Bundle savedInstanceState)
+    }
+}
