@@ -153,13 +153,13 @@ namespace MusicCastScheduler.Models
         }
 
         /// <summary>
-        /// Returns null for Undefined and IfNotAlreadyPoweredOn, since neither maps to a command.
+        /// Returns null for None and IfNotAlreadyPoweredOn, since neither maps to a command.
         /// Other kinds are cloned so callers can set Response without changing the shared command
         /// list.
         /// </summary>
         internal static MCSendCommand GetCommand(MCActionKind a)
         {
-            if (a == MCActionKind.Undefined || a == MCActionKind.IfNotAlreadyPoweredOn)
+            if (a == MCActionKind.None || a == MCActionKind.IfNotAlreadyPoweredOn)
             {
                 return null;
             }

@@ -51,7 +51,7 @@ namespace MusicCastScheduler.Models
 
 		public List<MCActionKind> Actions = new List<MCActionKind>();
 
-		public string PresetSelected { get; internal set; }
+		public string PresetSelected { get; set; }
 
 		public bool InInterval(DateTime from, DateTime to)
 		{

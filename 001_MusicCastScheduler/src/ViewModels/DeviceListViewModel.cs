@@ -117,7 +117,7 @@ namespace MusicCastScheduler.ViewModels
         /// </summary>
         private async Task UpdateItemDisplay(MusicCastDeviceStore store, bool overruleStickiness = false)
         {
-            var devices = await store.GetItemsAsync(forceRefresh: false, getAll: true);
+            var devices = await store.GetItemsAsync(forceRefresh: false, includeOffline: true);
             List<MusicCastDevice> devicesIncludingOffline = devices.OrderBy(d => d.Text).ToList();
             await Device.InvokeOnMainThreadAsync(() =>
             {

@@ -13,7 +13,7 @@ namespace MusicCastScheduler.ViewModels
     {
         object lockObj = new object();
 
-        public ObservableLineViewModel Add(string text, FontAttributes fontAttributes = FontAttributes.None)
+        public ObservableLineViewModel Add(string text = "", FontAttributes fontAttributes = FontAttributes.None)
         {
             lock (lockObj)
             {

@@ -84,8 +84,8 @@ namespace MusicCastScheduler.ViewModels
             }
             foreach (MCActionKind a in Enum.GetValues(typeof(MCActionKind)))
             {
-                // Unused is never offered as a choice.
-                if (a != MCActionKind.Unused)
+                // None is never offered as a choice.
+                if (a != MCActionKind.None)
                 {
                     Actions.Add(new MCActionKindViewModel(item.Actions, a));
                 }

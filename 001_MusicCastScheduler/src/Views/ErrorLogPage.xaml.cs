@@ -40,7 +40,7 @@ namespace MusicCastScheduler.Views
                 ErrorLog item;
                 item = viewModel.List.First();
 
-                ItemListView.ScrollTo(item, position: ScrollToPosition.Start, animate: false);
+                ItemListView.ScrollTo(item, position: ScrollToPosition.Start, animated: false);
             }
         }
         void ScrollToBottom_Clicked(object sender, EventArgs e)
@@ -54,7 +54,7 @@ namespace MusicCastScheduler.Views
 
                 // The toolbar labels this end "Earliest", so the list is expected to hold newest
                 // entries first.
-                ItemListView.ScrollTo(item, position: ScrollToPosition.MakeVisible, animate: false);
+                ItemListView.ScrollTo(item, position: ScrollToPosition.MakeVisible, animated: false);
             }
         }
         void OnCollectionViewScrolled(object sender, ItemsViewScrolledEventArgs e)

@@ -36,28 +36,28 @@ namespace MusicCastScheduler.Views
             {
                 switch (id)
                 {
-                    case (int)MenuPage.MenuItemType.Devices:
+                    case (int)MenuItemType.Devices:
                         MenuPages.Add(id, new NavigationPage(new DeviceListPage()));
                         break;
-                    case (int)MenuPage.MenuItemType.Settings:
+                    case (int)MenuItemType.Settings:
                         MenuPages.Add(id, new NavigationPage(new SettingsPage()));
                         break;
-                    case (int)MenuPage.MenuItemType.ActionLog:
+                    case (int)MenuItemType.ActionLog:
                         // Runs only on the first visit to this page; later visits reuse the cached
                         // page without reloading the status.
                         App.CommunicationStatus = new PersistenceService().LoadCommunicationStatus();
                         MenuPages.Add(id, new NavigationPage(new ActionLogPage(new ActionLogViewModel())));
                         break;
-                    case (int)MenuPage.MenuItemType.ErrorLog:
+                    case (int)MenuItemType.ErrorLog:
                         MenuPages.Add(id, new NavigationPage(new ErrorLogPage(new ErrorLogViewModel())));
                         break;
-                    case (int)MenuPage.MenuItemType.Tools:
+                    case (int)MenuItemType.Tools:
                         MenuPages.Add(id, new NavigationPage(new ToolsPage()));
                         break;
-                    case (int)MenuPage.MenuItemType.Test:
+                    case (int)MenuItemType.Tests:
                         MenuPages.Add(id, new NavigationPage(new TestPage()));
                         break;
-                    case (int)MenuPage.MenuItemType.About:
+                    case (int)MenuItemType.About:
                         MenuPages.Add(id, new NavigationPage(new AboutPage()));
                         break;
                 }
