@@ -20,6 +20,11 @@ public abstract class AppTest
         App.CommunicationStatus = new CommunicationStatus();
         App.KnownDevices = new KnownDevices();
         App.LogException = e => Console.WriteLine(e);
-        App.VersionFunctions ??= new LiteFunctions(() => null);
+        App.VersionFunctions ??= new LiteFunctions(() => new TempNotifications());
     }
+}
+
+class TempNotifications : IUserNotifications
+{
+    public void ShowNotification(string title, string message) { }
 }

@@ -73,7 +73,8 @@ namespace MusicCastScheduler.Models
 				{
 					TimeOfDaySerialized = this.TimeOfDaySerialized,
 					DaysSerialized = this.DaysSerialized,
-					Actions = new List<MCActionKind>(this.Actions)
+					Actions = new List<MCActionKind>(this.Actions),
+					PresetSelected = this.PresetSelected
 				};
 		}
 	}

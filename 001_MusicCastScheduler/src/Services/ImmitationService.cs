@@ -97,7 +97,7 @@ namespace MusicCastScheduler.Services
                     // Volume actions exist only in steps of five, so the level is rounded down by
                     // integer division: 23 becomes 20, and 4 becomes 0.
                     var nlevel = level / 5 * 5;
-                    var levelSelection = "SetVolume_" + nlevel;
+                    var levelSelection = $"SetVolume_{nlevel:00}";
                     // A rounded level that has no matching SetVolume action is dropped without a
                     // message.
                     if (Enum.TryParse(levelSelection, out MCActionKind setLevelAction)) whenInputISOn.Add(setLevelAction);

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MusicCastScheduler;
+using MusicCastScheduler.Models;
+using MusicCastScheduler.Services;
+using Xunit;
+
+public class DispatchTests : AppTest
+{
+    readonly MusicCastDeviceStore store = ServiceFactory.Current.GetMusicCastDeviceStore();
+
+    public DispatchTests()
+    {
+        TestSpeakers.Reset();
+    }
+
+    Task<List<MCSendCommand>> Send(string deviceID, WeeklyActionPattern pattern)
+    {
+        return new ActionDispatchService(App.VersionFunctions.UserNotifications).SendPatternsToDevice(deviceID, store, new List<WeeklyActionPattern> { pattern });
+    }
+
+    static WeeklyActionPattern Pattern(params MCActionKind[] actions)
+    {
+        return new WeeklyActionPattern(Days.Week(), TimeSpan.Zero, actions.ToList());
+    }
+
+    [Fact]
+    public async Task APatternSetsPowerInputVolumeAndPresetByNameInOrder()
+    {
+        var kitchen = TestSpeakers.Kitchen;
+        var pattern = Pattern(MCActionKind.NetworkUsbSetPresetByName, MCActionKind.SetVolume_05, MCActionKind.Input_Spotify, MCActionKind.PowerOn);
+        pattern.PresetSelected = "Jazz FM";
+        var before = kitchen.Requests.Count;
+
+        var sent = await Send("Kitchen", pattern);
+
+        Assert.Equal(new[] { MCActionKind.PowerOn, MCActionKind.Input_Spotify, MCActionKind.SetVolume_05, MCActionKind.NetworkUsbSetPresetByName }, sent.Select(c => c.Kind));
+        Assert.All(sent, c => Assert.Equal(0, c.ResponseCode));
+        Assert.Equal(new[] { "main/setPower?power=on", "main/setInput?input=spotify", "main/setVolume?volume=5", "netusb/recallPreset?zone=main&num=3" }, kitchen.Commands(before));
+        Assert.Equal(("on", 5, "Jazz FM", "play"), (kitchen.Power, kitchen.Volume, kitchen.Artist, kitchen.Playback));
+        Assert.NotEqual(DateTime.MinValue, App.CommunicationStatus.GetLastDate("Kitchen"));
+    }
+
+    [Fact]
+    public async Task APresetNameTheSpeakerLacksStopsTheSend()
+    {
+        var pattern = Pattern(MCActionKind.PowerOn, MCActionKind.NetworkUsbSetPresetByName, MCActionKind.Standby);
+        pattern.PresetSelected = "Morning Mix";
+        var before = TestSpeakers.LivingRoom.Requests.Count;
+
+        var sent = await Send("Living Room", pattern);
+
+        Assert.Equal(new[] { MCActionKind.PowerOn, MCActionKind.NetworkUsbSetPresetByName }, sent.Select(c => c.Kind));
+        Assert.Equal(-1, sent[1].ResponseCode);
+        Assert.Equal(new[] { "main/setPower?power=on" }, TestSpeakers.LivingRoom.Commands(before));
+    }
+
+    [Fact]
+    public async Task NothingIsSentToASpeakerAlreadyOnWhenThePatternAsksSo()
+    {
+        TestSpeakers.LivingRoom.Power = "on";
+        var before = TestSpeakers.LivingRoom.Requests.Count;
+
+        var sent = await Send("Living Room", Pattern(MCActionKind.IfNotAlreadyPoweredOn, MCActionKind.PowerOn, MCActionKind.Input_Spotify));
+
+        Assert.Empty(sent);
+        Assert.Empty(TestSpeakers.LivingRoom.Commands(before));
+        Assert.Equal("net_radio", TestSpeakers.LivingRoom.Input);
+    }
+
+    [Fact]
+    public async Task ASpeakerThatDoesNotAnswerIsUnavailable()
+    {
+        var sent = await Send("Bathroom", Pattern(MCActionKind.PowerOn));
+
+        Assert.Null(sent);
+        Assert.Equal(DateTime.MinValue, App.CommunicationStatus.GetLastDate("Bathroom"));
+    }
+
+    [Fact]
+    public async Task ASearchFindsBothSpeakersAndKeepsARememberedOneOffline()
+    {
+        // A store as at app start, before any search.
+        typeof(MusicCastDeviceStore).GetField("_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        App.KnownDevices.Items.Add(new KnownDevice { Name = "Bedroom", IP = "127.0.0.4", ModelName = "WX-021", Seen = DateTime.Now.AddDays(-2) });
+
+        var devices = (await store.GetItemsAsync(true, true)).ToList();
+
+        Assert.Equal(new[] { "Bedroom:False", "Kitchen:True", "Living Room:True" }, devices.Select(d => d.ID + ":" + d.Online).OrderBy(t => t));
+        Assert.Equal("WX-021", devices.Single(d => d.ID == "Bedroom").DeviceInfo.model_name);
+        Assert.Equal(new[] { "Bedroom@127.0.0.4", "Kitchen@127.0.0.3", "Living Room@127.0.0.2" }, App.KnownDevices.Items.Select(d => d.Name + "@" + d.IP).OrderBy(t => t));
+        Assert.DoesNotContain(await store.GetItemsAsync(false, false), d => d.ID == "Bedroom");
+    }
+
+    [Fact]
+    public async Task PlaySameAsGivesTheSecondSpeakerTheFirstOnesInputPresetAndVolume()
+    {
+        var livingRoom = TestSpeakers.LivingRoom;
+        livingRoom.Power = "on";
+        livingRoom.Volume = 7;
+        await new MusicCastDeviceService(livingRoom.Address).SendAsync(string.Format(MusicCastDeviceService.RecallPreset_ZoneNum, "main", 2));
+        await store.GetItemsAsync(false, true);
+        await store.RefreshItems(true);
+        var devices = (await store.GetItemsAsync(false, true)).ToList();
+        var status = new List<string>();
+        var before = TestSpeakers.Kitchen.Requests.Count;
+
+        new ImmitationService().PlaySameAs(DeviceViewModel.From(devices.Single(d => d.ID == "Living Room")), DeviceViewModel.From(devices.Single(d => d.ID == "Kitchen")), true, status.Add);
+
+        await TestSpeakers.WaitFor(() => status.Any(s => s.StartsWith("Send to Kitchen")));
+        var kitchen = TestSpeakers.Kitchen;
+        Assert.Equal(("on", "net_radio", "Jazz FM", 5), (kitchen.Power, kitchen.Input, kitchen.Artist, kitchen.Volume));
+        Assert.Contains("netusb/recallPreset?zone=main&num=3", kitchen.Commands(before));
+    }
+}
