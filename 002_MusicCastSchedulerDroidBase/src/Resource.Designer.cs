@@ -6,6 +6,19 @@ namespace MusicCastScheduler.Droid.Base {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
     public partial class Resource {
         
+        public partial class Mipmap {
+            
+            // aapt resource value: 0x7f0d0000
+            public static int icon = 2131558400;
+            
+            static Mipmap() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Mipmap() {
+            }
+        }
+        
         public partial class Styleable {
             
             private Styleable() {

@@ -1,28 +1,19 @@
 using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
-using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
 
 using Xamarin.Forms;
 using Android.Util;
-using Java.Net;
 using MusicCastScheduler.Lite;
 using MusicCastScheduler;
-using MusicCastScheduler.Device;
 using System.Net.NetworkInformation;
 using Android.App.Job;
-using MusicCastScheduler.Autofac;
 using MusicCastScheduler.Droid.Base;
 using Android.Content;
 using MusicCastScheduler.Droid.Base.Services;
-using Android.Support.V4.App;
-using static Android.Icu.Text.ListFormatter;
-using Android.Gms.Common.Apis;
-using Android.Locations;
-using Android.Gms.Location;
 using Android.Provider;
 
 namespace MusicCastScheduler.Droid.Base
