@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using MusicCastScheduler;
 using MusicCastScheduler.Models;
 using MusicCastScheduler.Services;
+using MusicCastScheduler.ViewModels;
+using Android;
 using Xunit;
 
 public class DispatchTests : AppTest
@@ -109,9 +111,56 @@ public class DispatchTests : AppTest
 
         new ImmitationService().PlaySameAs(DeviceViewModel.From(devices.Single(d => d.ID == "Living Room")), DeviceViewModel.From(devices.Single(d => d.ID == "Kitchen")), true, status.Add);
 
-        await TestSpeakers.WaitFor(() => status.Any(s => s.StartsWith("Send to Kitchen")));
+        await WaitFor(() => status.Any(s => s.StartsWith("Send to Kitchen")));
         var kitchen = TestSpeakers.Kitchen;
         Assert.Equal(("on", "net_radio", "Jazz FM", 5), (kitchen.Power, kitchen.Input, kitchen.Artist, kitchen.Volume));
         Assert.Contains("netusb/recallPreset?zone=main&num=3", kitchen.Commands(before));
+    }
+
+    [Fact]
+    public async Task TheJobSendsTheDuePatternsOfEnabledSchedulesOnThisWifiOnce()
+    {
+        var now = DateTime.Now;
+        var due = now.AddMinutes(-2).TimeOfDay;
+        var devices = new[] { "Kitchen", "Living Room" };
+        App.CommunicationStatus.SetLastDate("Kitchen", now.AddMinutes(-60));
+        App.CommunicationStatus.SetLastDate("Living Room", now.AddMinutes(-60));
+        var sent = ScheduleFor("Sent", due, Days.Week(), new[] { "Kitchen" }, MCActionKind.PowerOn, MCActionKind.Input_Spotify);
+        sent.WeeklyPatterns.Add(new WeeklyActionPattern(Days.Week(), now.AddMinutes(-40).TimeOfDay, new List<MCActionKind> { MCActionKind.SetMuteOn }));
+        sent.WeeklyPatterns.Add(new WeeklyActionPattern(Days.Week(), now.AddMinutes(3).TimeOfDay, new List<MCActionKind> { MCActionKind.SetVolume_35 }));
+        sent.WeeklyPatterns.Add(new WeeklyActionPattern(Days.Week().Except(now.AddMinutes(-2).DayOfWeek), due, new List<MCActionKind> { MCActionKind.SetVolume_40 }));
+        var otherWifi = ScheduleFor("Other Wi-Fi", due, Days.Week(), devices, MCActionKind.SetMuteOn);
+        otherWifi.WifiNetworkID = "Neighbour";
+        var disabled = ScheduleFor("Disabled", due, Days.Week(), devices, MCActionKind.Standby);
+        disabled.Enabled = false;
+        App.Settings.Schedules.AddRange(new[] { sent, otherWifi, disabled });
+        var before = (TestSpeakers.Kitchen.Requests.Count, TestSpeakers.LivingRoom.Requests.Count);
+
+        await new ActionDispatchService(App.VersionFunctions.UserNotifications).SendActionsToDevices();
+        await new ActionDispatchService(App.VersionFunctions.UserNotifications).SendActionsToDevices();
+
+        Assert.Equal(new[] { "main/setPower?power=on", "main/setInput?input=spotify" }, TestSpeakers.Kitchen.Commands(before.Item1));
+        Assert.Empty(TestSpeakers.LivingRoom.Commands(before.Item2));
+        Assert.True(App.CommunicationStatus.GetLastDate("Kitchen") > now);
+        Assert.True(new PersistenceService().LoadCommunicationStatus().GetLastDate("Kitchen") > now);
+    }
+
+    [Fact]
+    public async Task DiagnosisFindsNoProblemsAndLeavesTheSpeakerAsItWas()
+    {
+        TestSpeakers.LivingRoom.Power = "on";
+        await store.GetItemsAsync(false, true);
+        var before = TestSpeakers.LivingRoom.Requests.Count;
+        var result = new DiagnosticsViewModel();
+        var ended = new TaskCompletionSource<bool>();
+
+        await AndroidSystem.RunOnMainThread(() => new DiagnosticsService().Diagnose("Living Room", "127.0.0.2", result, () => ended.SetResult(true)));
+        await ended.Task.WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal(0, result.ProblemCount);
+        Assert.Contains(result.Diagnosis, l => l.Text == "Detected Problems: None");
+        Assert.Contains(result.Progress, l => l.Text == "Communication Completion: 100%");
+        Assert.Equal(new[] { "standby", "on", "true", "false", "standby", "on" }, TestSpeakers.LivingRoom.Commands(before).Select(c => c.Substring(c.IndexOf('=') + 1)));
+        Assert.Equal(("on", false), (TestSpeakers.LivingRoom.Power, TestSpeakers.LivingRoom.Mute));
     }
 }

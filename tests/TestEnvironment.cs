@@ -1,30 +1,88 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Android;
+using Xamarin.Forms.Internals;
 using MusicCastScheduler;
-using MusicCastScheduler.Lite;
+using MusicCastScheduler.Droid.Base;
+using MusicCastScheduler.Droid.Base.Services;
 using MusicCastScheduler.Models;
+using Xamarin.Forms;
 using Xunit;
 
 // The app keeps its state in statics, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Gives each test class fresh saved preferences and settings, and the Lite edition's functions.
+/// Joins the app as the program does (the platform and the Lite hooks as MainActivity sets them,
+/// the services as MCJobService does), on the Android stand-in, with fresh saved preferences and
+/// settings for each test.
 /// </summary>
 public abstract class AppTest
 {
+    protected static readonly Assembly LiteApp = typeof(MainActivity_Lite).Assembly;
+
+    /// <summary>
+    /// Title and message of every alert the app shows, oldest first.
+    /// </summary>
+    protected static readonly List<string> Alerts = new List<string>();
+
+    static AppTest()
+    {
+        MessagingCenter.Subscribe<Page, AlertArguments>(Alerts, Page.AlertSignalName, (page, alert) =>
+        {
+            lock (Alerts)
+                Alerts.Add(alert.Title + ": " + alert.Message);
+        });
+    }
+
     protected AppTest()
     {
-        Environment.SetEnvironmentVariable("PREFERENCES_DIR", Path.Combine(Path.GetTempPath(), "mcs-tests", Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("PREFERENCES_DIR", NewFolder());
+        Environment.SetEnvironmentVariable("WIFI_SSID", "TestNet");
+        AndroidSystem.Start(LiteApp);
+        Xamarin.Forms.Forms.Init(Android.App.Application.Context, null);
+        MainActivity_Lite.EnsureInit(Android.App.Application.Context);
+        ServiceFactory.Current.EnsureInit(new WifiService(), new BatteryMgrService());
         App.Settings = new Settings();
         App.CommunicationStatus = new CommunicationStatus();
         App.KnownDevices = new KnownDevices();
-        App.LogException = e => Console.WriteLine(e);
-        App.VersionFunctions ??= new LiteFunctions(() => new TempNotifications());
     }
-}
 
-class TempNotifications : IUserNotifications
-{
-    public void ShowNotification(string title, string message) { }
+    protected static string NewFolder()
+    {
+        return Path.Combine(Path.GetTempPath(), "mcs-tests", Guid.NewGuid().ToString("N"));
+    }
+
+    protected static bool AlertShown(string text)
+    {
+        lock (Alerts)
+            return Alerts.Any(a => a.Contains(text));
+    }
+
+    /// <summary>
+    /// Waits until the condition, read on the main thread, holds.
+    /// </summary>
+    public static async Task WaitFor(Func<bool> condition, int seconds = 60)
+    {
+        for (var end = DateTime.Now.AddSeconds(seconds); !await AndroidSystem.RunOnMainThread(condition); await Task.Delay(100))
+        {
+            if (DateTime.Now > end)
+                throw new TimeoutException("condition not met in " + seconds + " s");
+        }
+    }
+
+    /// <summary>
+    /// A schedule on the test's Wi-Fi network for the devices, with one pattern.
+    /// </summary>
+    protected static Schedule ScheduleFor(string name, TimeSpan time, Days days, string[] devices, params MCActionKind[] actions)
+    {
+        var schedule = new Schedule { Name = name, WifiNetworkID = "TestNet" };
+        schedule.DeviceIDs.AddRange(devices);
+        schedule.WeeklyPatterns.Add(new WeeklyActionPattern(days, time, actions.ToList()));
+        return schedule;
+    }
 }

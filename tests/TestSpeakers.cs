@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
-using System.Threading.Tasks;
 using Speaker;
 
 /// <summary>
@@ -50,14 +48,5 @@ static class TestSpeakers
     public static string[] Commands(this StandInSpeaker speaker, int skip = 0)
     {
         return speaker.Requests.Skip(skip).Where(r => !r.Contains("/get")).Select(r => r.Substring(r.IndexOf("/v1/") + 4)).ToArray();
-    }
-
-    public static async Task WaitFor(Func<bool> condition, int seconds = 30)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); !condition(); await Task.Delay(100))
-        {
-            if (DateTime.Now > end)
-                throw new TimeoutException("condition not met in " + seconds + " s");
-        }
     }
 }
