@@ -10,6 +10,7 @@ using MusicCastScheduler;
 using MusicCastScheduler.Droid.Base;
 using MusicCastScheduler.Droid.Base.Services;
 using MusicCastScheduler.Models;
+using MusicCastScheduler.Views;
 using Xamarin.Forms;
 using Xunit;
 
@@ -50,6 +51,26 @@ public abstract class AppTest
         App.Settings = new Settings();
         App.CommunicationStatus = new CommunicationStatus();
         App.KnownDevices = new KnownDevices();
+    }
+
+    static Task<MainPage> launched;
+
+    /// <summary>
+    /// The app launched once per test run, as when the user taps its icon, after its start has
+    /// settled: the first-find introduction has led through Settings to the default schedule.
+    /// </summary>
+    protected static Task<MainPage> LaunchApp()
+    {
+        return launched ??= Launch();
+    }
+
+    static async Task<MainPage> Launch()
+    {
+        TestSpeakers.Reset();
+        await AndroidSystem.LaunchMainActivity(LiteApp);
+        var main = (MainPage)Xamarin.Forms.Application.Current.MainPage;
+        await WaitFor(() => main.Detail.Navigation.NavigationStack.Last() is SchedulePage && AlertShown("This is the Schedule page"));
+        return main;
     }
 
     protected static string NewFolder()
