@@ -10,6 +10,16 @@ namespace MusicCastScheduler.Models
 		{
 		}
 
+		string selectedResponseText;
+		/// <summary>
+		/// Response and detail of the entry selected in the log.
+		/// </summary>
+		public string SelectedResponseText
+		{
+			get => selectedResponseText;
+			set => SetProperty(ref selectedResponseText, value);
+		}
+
 		public ThreadSafeListWithLock<MCSendLog> List
 		{
 			get

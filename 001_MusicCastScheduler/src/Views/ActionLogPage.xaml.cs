@@ -13,8 +13,6 @@ namespace MusicCastScheduler.Views
     {
         ActionLogViewModel viewModel;
 
-        public string SelectedDetailText { get; set; }
-
         public ActionLogPage(ActionLogViewModel viewModel)
         {
             InitializeComponent();
@@ -51,14 +49,14 @@ namespace MusicCastScheduler.Views
             }
         }
 
-        void OnCollectionViewScrolled(object sender, ItemsViewScrolledEventArgs e)
+        void OnCollectionViewScrolled(object sender, ScrolledEventArgs e)
         {
         }
 
         void OnItemSelected(object sender, EventArgs e)
         {
             MCSendLog item = (MCSendLog)((BindableObject)sender).BindingContext;
-            SelectedDetailText = item.ResponseText + "\\r\\n" + item.DetailText;
+            viewModel.SelectedResponseText = item.ResponseText + "\r\n" + item.DetailText;
         }
 
         void ItemListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
@@ -68,7 +66,7 @@ namespace MusicCastScheduler.Views
             // without casting it.
             if (item == null)
                 return;
-            SelectedDetailText = item.ResponseText + "\\r\\n" + item.DetailText;
+            viewModel.SelectedResponseText = item.ResponseText + "\r\n" + item.DetailText;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace MusicCastScheduler.Views
                 ItemListView.ScrollTo(item, position: ScrollToPosition.MakeVisible, animated: false);
             }
         }
-        void OnCollectionViewScrolled(object sender, ItemsViewScrolledEventArgs e)
+        void OnCollectionViewScrolled(object sender, ScrolledEventArgs e)
         {
         }
 

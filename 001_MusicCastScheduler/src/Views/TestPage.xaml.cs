@@ -21,6 +21,7 @@ namespace MusicCastScheduler.Views
         public TestPage()
         {
             InitializeComponent();
+            BindingContext = this;
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace MusicCastScheduler.Views
     public partial class ToolsPage : ContentPage
     {
         /// <summary>
-        /// Joins the collected messages into one line each; lblInfo is a plain list with no change
-        /// notification.
+        /// Joins the collected messages into one line each; its change is raised after each message
+        /// is added to lblInfo.
         /// </summary>
         public string LblInfo
         {
@@ -25,6 +25,7 @@ namespace MusicCastScheduler.Views
         public ToolsPage()
         {
             InitializeComponent();
+            BindingContext = this;
         }
 
         async void ExportButton_Clicked(object sender, System.EventArgs e)
@@ -36,6 +37,12 @@ namespace MusicCastScheduler.Views
             string dt = System.DateTime.Now.ToString("yyyyMMdd_HHmmss");
 
             string saveFileName = $"MusicCastScheduler_Schedules_{dt}.json";
+
+            string path = System.IO.Path.Combine(FileSystem.AppDataDirectory, saveFileName);
+            System.IO.File.WriteAllText(path, json);
+
+            lblInfo.Add($"Exported {path}");
+            OnPropertyChanged(nameof(LblInfo));
         }
 
         async void ImportReplaceButton_Clicked(object sender, System.EventArgs e)
@@ -47,11 +54,12 @@ namespace MusicCastScheduler.Views
             {
                 // A file holding the JSON literal null deserializes to null, and that null then
                 // replaces the whole schedule list.
-                var schedules = JsonConvert.DeserializeObject<List<Models.Schedule>>(System.IO.File.ReadAllText(result.FileName));
+                var schedules = JsonConvert.DeserializeObject<List<Models.Schedule>>(System.IO.File.ReadAllText(result.FullPath));
 
                 App.Settings.Schedules = schedules;
 
                 lblInfo.Add($"Imported/Replaced {result.FileName}");
+                OnPropertyChanged(nameof(LblInfo));
             }
         }
 
@@ -63,11 +71,12 @@ namespace MusicCastScheduler.Views
             {
                 // A JSON array must be at the top level; any other shape throws from inside this
                 // async void handler.
-                var schedules = JsonConvert.DeserializeObject<List<Models.Schedule>>(System.IO.File.ReadAllText(result.FileName));
+                var schedules = JsonConvert.DeserializeObject<List<Models.Schedule>>(System.IO.File.ReadAllText(result.FullPath));
 
                 new Importer().ImportAppend(schedules, App.Settings);
 
                 lblInfo.Add($"Imported/Appended {result.FileName}");
+                OnPropertyChanged(nameof(LblInfo));
 
             }
         }
