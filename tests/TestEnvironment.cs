@@ -78,10 +78,13 @@ public abstract class AppTest
         return Path.Combine(Path.GetTempPath(), "mcs-tests", Guid.NewGuid().ToString("N"));
     }
 
-    protected static bool AlertShown(string text)
+    /// <summary>
+    /// Whether an alert holding the text was shown, counting from alert number since.
+    /// </summary>
+    protected static bool AlertShown(string text, int since = 0)
     {
         lock (Alerts)
-            return Alerts.Any(a => a.Contains(text));
+            return Alerts.Skip(since).Any(a => a.Contains(text));
     }
 
     /// <summary>
