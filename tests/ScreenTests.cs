@@ -35,7 +35,7 @@ public class ScreenTests : AppTest
         return App.Settings;
     }
 
-    static Task Main(Action action)
+    static Task OnMain(Action action)
     {
         return AndroidSystem.RunOnMainThread(action);
     }
@@ -83,7 +83,7 @@ public class ScreenTests : AppTest
         var pages = new[] { typeof(DeviceListPage), typeof(SettingsPage), typeof(ActionLogPage), typeof(TestPage), typeof(AboutPage), typeof(ToolsPage), typeof(ErrorLogPage) };
         foreach (var (entry, page) in entries.Zip(pages).Reverse())
         {
-            await Main(() => menu.SelectedItem = entry);
+            await OnMain(() => menu.SelectedItem = entry);
             await WaitFor(() => ((NavigationPage)main.Detail).RootPage.GetType() == page && main.Detail.IsPlatformEnabled);
         }
         var about = await OpenFromMenu<AboutPage>(MenuItemType.About);
@@ -103,7 +103,7 @@ public class ScreenTests : AppTest
         await Ui.Tap(schedule, "Add Pattern");
         var pattern = await Ui.Shown<WeeklyPatternPage>(devices);
         var patternViewModel = (WeeklyPatternViewModel)pattern.BindingContext;
-        await Main(() => Ui.Find<TimePicker>(pattern).Time = new TimeSpan(7, 15, 0));
+        await OnMain(() => Ui.Find<TimePicker>(pattern).Time = new TimeSpan(7, 15, 0));
         await Ui.CheckItem(pattern.FindByName<CollectionView>("DaysCollectionView"), patternViewModel.Days.Single(d => d.DayOfWeek == DayOfWeek.Monday));
         await Ui.CheckItem(pattern.FindByName<CollectionView>("ActionsCollectionView"), patternViewModel.Actions.Single(a => a.Kind == MCActionKind.PowerOn));
         await Ui.Tap(pattern, "OK");
@@ -129,10 +129,10 @@ public class ScreenTests : AppTest
         var old = await Returning(ScheduleFor("Evenings", new TimeSpan(21, 0, 0), Days.WeekDays(), new string[0], MCActionKind.Standby));
         var schedule = await OpenSchedule(await OpenSettings(), 0);
 
-        await Main(() => Ui.Find<Entry>(schedule).Text = "Late");
+        await OnMain(() => Ui.Find<Entry>(schedule).Text = "Late");
         await Ui.Tap(schedule, "OK");
         await Ui.Shown<SettingsPage>(devices);
-        await Main(() => devices.PopAsync());
+        await OnMain(() => devices.PopAsync());
 
         Assert.Same(old, App.Settings);
         Assert.Equal("Evenings", App.Settings.Schedules.Single().Name);
@@ -185,13 +185,13 @@ public class ScreenTests : AppTest
         await Ui.TapItem(patterns, scheduleViewModel.WeeklyPatterns[0]);
         var pattern = await Ui.Shown<WeeklyPatternPage>(devices);
         var patternViewModel = (WeeklyPatternViewModel)pattern.BindingContext;
-        await Main(() => Ui.Find<TimePicker>(pattern).Time = new TimeSpan(22, 45, 0));
+        await OnMain(() => Ui.Find<TimePicker>(pattern).Time = new TimeSpan(22, 45, 0));
         await Ui.CheckItem(pattern.FindByName<CollectionView>("DaysCollectionView"), patternViewModel.Days.Single(d => d.DayOfWeek == DayOfWeek.Friday), false);
         await Ui.CheckItem(pattern.FindByName<CollectionView>("ActionsCollectionView"), patternViewModel.Actions.Single(a => a.Kind == MCActionKind.NetworkUsbSetPresetByName));
         var presets = pattern.FindByName<Picker>("presetPicker");
         Assert.True(((StackLayout)presets.Parent).IsVisible);
         Assert.Equal(new[] { "Jazz FM", "Morning Mix", "Radio One" }, presets.ItemsSource.Cast<string>().OrderBy(n => n));
-        await Main(() => presets.SelectedItem = "Jazz FM");
+        await OnMain(() => presets.SelectedItem = "Jazz FM");
         await Ui.Tap(pattern, "OK");
         await WaitFor(() => devices.CurrentPage == schedule);
 
@@ -280,7 +280,7 @@ public class ScreenTests : AppTest
             Assert.IsType(page, log);
             var list = Ui.Find<ListView>(log);
             var entry = list.ItemsSource.Cast<object>().Single();
-            await Main(() => list.SelectedItem = entry);
+            await OnMain(() => list.SelectedItem = entry);
             await WaitFor(() => Ui.FindAll<Label>(log).Any(l => l.Text?.Contains(placeholder) == true));
         }
     }
