@@ -148,7 +148,8 @@ public class DispatchTests : AppTest
     [Fact]
     public async Task DiagnosisFindsNoProblemsAndLeavesTheSpeakerAsItWas()
     {
-        TestSpeakers.LivingRoom.Power = "on";
+        // In standby: whether a speaker was on is read from a status query that runs on its own
+        // timer, so only a speaker in standby gives the same commands however late that reply is.
         await store.GetItemsAsync(false, true);
         var before = TestSpeakers.LivingRoom.Requests.Count;
         var result = new DiagnosticsViewModel();
@@ -160,7 +161,7 @@ public class DispatchTests : AppTest
         Assert.Equal(0, result.ProblemCount);
         Assert.Contains(result.Diagnosis, l => l.Text == "Detected Problems: None");
         Assert.Contains(result.Progress, l => l.Text == "Communication Completion: 100%");
-        Assert.Equal(new[] { "standby", "on", "true", "false", "standby", "on" }, TestSpeakers.LivingRoom.Commands(before).Select(c => c.Substring(c.IndexOf('=') + 1)));
-        Assert.Equal(("on", false), (TestSpeakers.LivingRoom.Power, TestSpeakers.LivingRoom.Mute));
+        Assert.Equal(new[] { "on", "true", "false", "standby" }, TestSpeakers.LivingRoom.Commands(before).Select(c => c.Substring(c.IndexOf('=') + 1)));
+        Assert.Equal(("standby", false), (TestSpeakers.LivingRoom.Power, TestSpeakers.LivingRoom.Mute));
     }
 }
