@@ -292,6 +292,13 @@ public class ScreenTests : AppTest
         var channels = test.FindByName<Picker>("channelPicker");
 
         await WaitFor(() => channels.ItemsSource == test.NetRadioChannels && new[] { "Radio One", "Jazz FM", "Morning Mix" }.All(test.NetRadioChannels.Contains));
+        var added = 0;
+        test.NetRadioChannels.CollectionChanged += (s, e) => added += e.NewItems?.Count ?? 0;
+        await OpenFromMenu<AboutPage>(MenuItemType.About);
+        Assert.Same(test, await OpenFromMenu<TestPage>(MenuItemType.Tests));
+        await WaitFor(() => added > 0);
+        Assert.Equal(test.NetRadioChannels.Distinct(), test.NetRadioChannels);
+        Assert.True(new[] { "Radio One", "Jazz FM", "Morning Mix" }.All(test.NetRadioChannels.Contains));
         var thrown = await Assert.ThrowsAsync<Exception>(() => Ui.Click(test, "Create Exception"));
         Assert.IsType<ArgumentException>(thrown.InnerException);
     }

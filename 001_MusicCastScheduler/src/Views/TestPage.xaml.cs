@@ -51,7 +51,8 @@ namespace MusicCastScheduler.Views
                     Select(p => p.text).
                     Distinct();
 
-                // Nothing is cleared first, so each appearance adds the same names again.
+                // Emptied first, so each appearance lists every name once.
+                NetRadioChannels.Clear();
                 foreach(var channelInfo in netRadioChannels)
                 {
                     NetRadioChannels.Add(channelInfo);
