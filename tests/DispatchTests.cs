@@ -100,21 +100,22 @@ public class DispatchTests : AppTest
     public async Task PlaySameAsGivesTheSecondSpeakerTheFirstOnesInputPresetAndVolume()
     {
         var livingRoom = TestSpeakers.LivingRoom;
-        livingRoom.Power = "on";
         livingRoom.Volume = 7;
         await new MusicCastDeviceService(livingRoom.Address).SendAsync(string.Format(MusicCastDeviceService.RecallPreset_ZoneNum, "main", 2));
+        // The source is in standby: it is powered on, then read.
+        livingRoom.Power = "standby";
         await store.GetItemsAsync(false, true);
         await store.RefreshItems(true);
         var devices = (await store.GetItemsAsync(false, true)).ToList();
         var status = new List<string>();
         var before = TestSpeakers.Kitchen.Requests.Count;
 
-        new ImmitationService().PlaySameAs(DeviceViewModel.From(devices.Single(d => d.ID == "Living Room")), DeviceViewModel.From(devices.Single(d => d.ID == "Kitchen")), true, status.Add);
+        await new ImmitationService().PlaySameAs(DeviceViewModel.From(devices.Single(d => d.ID == "Living Room")), DeviceViewModel.From(devices.Single(d => d.ID == "Kitchen")), true, status.Add);
 
-        await WaitFor(() => status.Any(s => s.StartsWith("Send to Kitchen")));
+        Assert.Contains(status, s => s.StartsWith("Send to Kitchen"));
         var kitchen = TestSpeakers.Kitchen;
-        Assert.Equal(("on", "net_radio", "Jazz FM", 5), (kitchen.Power, kitchen.Input, kitchen.Artist, kitchen.Volume));
-        Assert.Contains("netusb/recallPreset?zone=main&num=3", kitchen.Commands(before));
+        Assert.Equal(("on", "on", "net_radio", "Jazz FM", 5), (livingRoom.Power, kitchen.Power, kitchen.Input, kitchen.Artist, kitchen.Volume));
+        Assert.Equal(new[] { "main/setPower?power=on", "main/setInput?input=net_radio", "main/setVolume?volume=5", "netusb/recallPreset?zone=main&num=3" }, kitchen.Commands(before));
     }
 
     [Fact]
@@ -163,5 +164,19 @@ public class DispatchTests : AppTest
         Assert.Contains(result.Progress, l => l.Text == "Communication Completion: 100%");
         Assert.Equal(new[] { "on", "true", "false", "standby" }, TestSpeakers.LivingRoom.Commands(before).Select(c => c.Substring(c.IndexOf('=') + 1)));
         Assert.Equal(("standby", false), (TestSpeakers.LivingRoom.Power, TestSpeakers.LivingRoom.Mute));
+    }
+
+    [Fact]
+    public async Task DiagnosingASpeakerThatDoesNotAnswerEndsWithItsProblemsCounted()
+    {
+        var result = new DiagnosticsViewModel();
+        var ended = new TaskCompletionSource<bool>();
+
+        await AndroidSystem.RunOnMainThread(() => new DiagnosticsService().Diagnose("Bedroom", "127.0.0.4", result, () => ended.SetResult(true)));
+        await ended.Task.WaitAsync(TimeSpan.FromSeconds(60));
+
+        Assert.Equal(5, result.ProblemCount);
+        Assert.Contains(result.Diagnosis, l => l.Text == "Could Not Power On");
+        Assert.Contains(result.Progress, l => l.Text == "Communication Completion: 0%");
     }
 }

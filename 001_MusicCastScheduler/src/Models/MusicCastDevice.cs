@@ -6,7 +6,8 @@ namespace MusicCastScheduler.Models
 {
 	/// <summary>
 	/// One speaker as last read from it: each reply is null until its query has answered. The
-	/// network name is the ID, so an entry made from a name alone stands for an offline speaker.
+	/// network name is the ID, so an entry made from a name alone stands for an offline speaker; one
+	/// made before its network status is read keeps the ID it was given.
 	/// </summary>
 	public class MusicCastDevice
 	{
@@ -21,7 +22,9 @@ namespace MusicCastScheduler.Models
 
 		public bool Online { get; set; }
 
-		public string ID => NetworkStatus?.network_name;
+		private string id;
+
+		public string ID { get => NetworkStatus?.network_name ?? id; set => id = value; }
 
 		public string Text => ID;
 

@@ -20,7 +20,7 @@ namespace MusicCastScheduler.Services
         /// </summary>
         public async void Diagnose(string id, string host, DiagnosticsViewModel result, Action endedCallback)
         {
-            MusicCastDevice device = new MusicCastDevice();
+            MusicCastDevice device = new MusicCastDevice { ID = id };
 
             result.Clear();
 
@@ -135,6 +135,7 @@ namespace MusicCastScheduler.Services
                     if(!await SendAction(device, MCActionKind.PowerOn, result))
                     {
                         powerTextLine.Text = $"Could Not Power On";
+                        doneCallback?.Invoke();
                     }
                     else
                     {
@@ -143,11 +144,9 @@ namespace MusicCastScheduler.Services
                         bool mutedOn = await SendAction(device, MCActionKind.SetMuteOn, result);
                         UpdateResultLine(result, muteTextLine, muteLineFormat, mutedOn, "OK", "Could Not Turn Mute On");
                     
-                        // The callback handed to the powered checks undoes mute and power. It runs
-                        // only if that check calls it, which DiagnoseWebService does only on a
-                        // non-null reply with every field present. On a missing reply, a missing
-                        // field or an exception, mute and power are left on and doneCallback never
-                        // fires.
+                        // The callback handed to the powered checks undoes mute and power.
+                        // DiagnoseWebService calls it once that check has ended, whatever its
+                        // result.
                         poweredDiagnostics(async () =>
                         {
 
@@ -185,7 +184,10 @@ namespace MusicCastScheduler.Services
             if (!success)
             {
                 textLine.FontAttributes = FontAttributes.Bold;
-                result.ProblemCount++;
+                lock (result)
+                {
+                    result.ProblemCount++;
+                }
                 UpdateProblemCountTextLine(result);
             }
         }
@@ -360,8 +362,7 @@ namespace MusicCastScheduler.Services
                         if (!nonNull)
                         {
                             UpdateResultLine(result, textLine, lineFormat, nonNull, "OK", "Reply From Web Service Missing");
-                            // Returns before doneCallback, so any follow-up chained on this check
-                            // is skipped when the reply is null.
+                            doneCallback?.Invoke();
                             return;
                         }
 
@@ -377,6 +378,7 @@ namespace MusicCastScheduler.Services
                         // shows the exception type and message, and the problem count goes up by
                         // one.
                         UpdateResultLine(result, textLine, lineFormat, false, $"OK", $"{e.GetType()}:{e.Message}");
+                        doneCallback?.Invoke();
                     }
                 });
                 // One-shot timer. Each query starts on its own delay measured from when Diagnose

@@ -3,6 +3,7 @@ using MusicCastScheduler.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -25,12 +26,12 @@ namespace MusicCastScheduler.Services
         /// <param name="to">Device to use the source device state</param>
         /// <param name="transferVolume">Whether to transfer the volume or not</param>
         /// <param name="statusCallback">Callback for diagnostic output</param>
-        public void PlaySameAs(DeviceViewModel from, DeviceViewModel to, bool transferVolume, Action<string> statusCallback)
+        public async Task PlaySameAs(DeviceViewModel from, DeviceViewModel to, bool transferVolume, Action<string> statusCallback)
         {
             // The source must be on before its play info and status are read for the patterns.
-            EnsurePoweredOn(from, statusCallback);
+            await EnsurePoweredOn(from, statusCallback);
             var patterns = ConstructPatterns(from, to, transferVolume, statusCallback);
-            SendPatterns(patterns, to, statusCallback);
+            await SendPatterns(patterns, to, statusCallback);
             // A player in standby cannot be expected to hold presets, so the missing-preset
             // warning is only raised for a player that reports power on.
             bool poweredOn = to.Item?.PowerOn == true;
@@ -48,7 +49,7 @@ namespace MusicCastScheduler.Services
         /// Powers a player on only when its cached state says it is off, then reloads the state so
         /// later reads see the new power and play info.
         /// </summary>
-        private async void EnsurePoweredOn(DeviceViewModel device, Action<string> statusCallback)
+        private async Task EnsurePoweredOn(DeviceViewModel device, Action<string> statusCallback)
         {
             if (device.Item == null) device.Item = await _store.GetItemAsync(device.ID, LookUpDeviceMethod.RefreshIfAlreadyFound);
             if (device.Item.PowerOn == false)
@@ -59,7 +60,7 @@ namespace MusicCastScheduler.Services
                 var sequence = new WeeklyActionPattern(Days.Week(), TimeSpan.Zero, on);
                 var sequences = new List<WeeklyActionPattern>(new[] { sequence });
                 var sent = await _dispatcher.SendPatternsToDevice(device.Item.ID, _store, sequences, true);
-                device.Item = await _store.GetItemAsync(device.Item.ID, LookUpDeviceMethod.RefreshIfAlreadyFound);
+                device.Item = await _store.GetItemAsync(device.Item.ID, LookUpDeviceMethod.RefreshIfAlreadyFound) ?? device.Item;
 
                 WriteStatus(device, statusCallback, sent);
             }
@@ -106,10 +107,10 @@ namespace MusicCastScheduler.Services
             return new List<WeeklyActionPattern>(new[] { pattern });
         }
 
-        private async void SendPatterns(List<WeeklyActionPattern> patterns, DeviceViewModel to, Action<string> statusCallback)
+        private async Task SendPatterns(List<WeeklyActionPattern> patterns, DeviceViewModel to, Action<string> statusCallback)
         {
             var sent = await _dispatcher.SendPatternsToDevice(to.ID, _store, patterns, true);
-            to.Item = await _store.GetItemAsync(to.Item.ID, LookUpDeviceMethod.RefreshIfAlreadyFound);
+            to.Item = await _store.GetItemAsync(to.ID, LookUpDeviceMethod.RefreshIfAlreadyFound) ?? to.Item;
 
             WriteStatus(to, statusCallback, sent);
         }
@@ -117,8 +118,8 @@ namespace MusicCastScheduler.Services
         private static void WriteStatus(DeviceViewModel to, Action<string> statusCallback, List<MCSendCommand> sent)
         {
             // A response code of 0 means success; any other code shows the device's response text
-            // instead.
-            var sentStatus = String.Join(". ", sent.Select(c => c.Kind.ToString().ToPretty() + ": " + (c.ResponseCode == 0 ? "OK" : c.ResponseText) + "\r\n"));
+            // instead. No reply list means the device was not found.
+            var sentStatus = sent == null ? "Device was unavailable." : String.Join(". ", sent.Select(c => c.Kind.ToString().ToPretty() + ": " + (c.ResponseCode == 0 ? "OK" : c.ResponseText) + "\r\n"));
             var heading = TextTools.With("Send to {0}: {1}\r\nEnd.", to.Text, sentStatus);
             statusCallback(heading);
             // Errors collected on the reloaded device item are reported after the summary.

@@ -39,7 +39,7 @@ namespace MusicCastScheduler.Views
             var service = new ImmitationService();
             // Status messages from the service are appended to StatusInfo, the log shown below the
             // Go button.
-            service.PlaySameAs(source, dest, viewModel.TransferVolumeLevel, (s) => viewModel.AddStatus(s));
+            await service.PlaySameAs(source, dest, viewModel.TransferVolumeLevel, (s) => viewModel.AddStatus(s));
         }
         
         void Btn_Direction_Clicked(object sender, System.EventArgs e)

@@ -69,8 +69,9 @@ namespace MusicCastScheduler.Views
 				};
 				var dvm = vm.Items.FirstOrDefault(v => v.ID == viewModel.ID);
 
-				// Only the field changes; BindingContext keeps the original instance.
-				viewModel = dvm;
+				// Only the field changes; BindingContext keeps the original instance. A device the
+				// store no longer lists keeps its current view model.
+				viewModel = dvm ?? viewModel;
 			}
 
 			await Navigation.PushAsync(new DeviceImmitatePage(new DeviceImmitateViewModel(viewModel, listViewModel)));
