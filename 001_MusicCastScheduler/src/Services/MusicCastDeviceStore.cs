@@ -35,10 +35,11 @@ namespace MusicCastScheduler.Services
 
 		/// <summary>
 		/// deviceSemaphore serializes SSDP discovery callbacks; itemsSemaphore serializes changes
-		/// to _items. Both allow one holder at a time.
+		/// to _items; searchSemaphore serializes searches. Each allows one holder at a time.
 		/// </summary>
 		private static SemaphoreSlim deviceSemaphore = new SemaphoreSlim(1);
 		private static SemaphoreSlim itemsSemaphore = new SemaphoreSlim(1);
+		private static SemaphoreSlim searchSemaphore = new SemaphoreSlim(1);
 
 		private static string WifiID;
 
@@ -71,7 +72,6 @@ namespace MusicCastScheduler.Services
 			{
 				if (!await deviceSemaphore.WaitAsync(SearchSemaphoreFactor * SearchSeconds * 1000))
 				{
-					deviceSemaphore.Release();
 					return;
 				}
 				try
@@ -130,12 +130,14 @@ namespace MusicCastScheduler.Services
 		/// <summary>
 		/// Runs one SSDP search: one locator is bound to local port 60000 and one to any port.
 		/// Status updates are pushed once per second for SearchSeconds seconds, and the countdown
-		/// can be extended by new finds.
+		/// can be extended by new finds. A search asked for while another runs starts once that one
+		/// has ended.
 		/// </summary>
 		private async Task FindDevices(StorePopulationMethod method)
 		{
 			const int localPort = 60000;
 
+			await searchSemaphore.WaitAsync();
 			try
 			{
 				IsSearching = true;
@@ -152,7 +154,9 @@ namespace MusicCastScheduler.Services
 
 				// _allDevices is reset on every search so the USN check in
 				// deviceLocator_DeviceAvailable starts over each time.
+				await deviceSemaphore.WaitAsync();
 				_allDevices.Clear();
+				deviceSemaphore.Release();
 				GetWifiID();
 				ShowSearchStatus(SearchSeconds);
 
@@ -219,6 +223,7 @@ namespace MusicCastScheduler.Services
 			finally
 			{
 				IsSearching = false;
+				searchSemaphore.Release();
 
 				// Sent even when the search failed, so listeners always get an end-of-search
 				// signal.
@@ -333,7 +338,7 @@ namespace MusicCastScheduler.Services
 
 		/// <summary>
 		/// Returns null when the network-status query failed or the semaphore timed out. Existing
-		/// entries are updated in place so that references held elsewhere stay current.
+		/// entries are updated in place and returned, so that references held elsewhere stay current.
 		/// </summary>
 		private async Task<MusicCastDevice> RegisterMusicCastDevice(string host)
 		{
@@ -371,6 +376,7 @@ namespace MusicCastScheduler.Services
 					oldItem.Features = device.Features;
 					oldItem.NetUsbPresetInfo = device.NetUsbPresetInfo;
 					oldItem.NetUsbPlayInfo = device.NetUsbPlayInfo;
+					device = oldItem;
 				}
 			}
 			finally
@@ -446,8 +452,6 @@ namespace MusicCastScheduler.Services
 				throw ex;
 			}
 		}
-
-		private static IPAddress subnet = null;
 
 		public async Task<MusicCastDevice> GetItemAsync(string network_name, LookUpDeviceMethod method)
 		{
@@ -567,7 +571,7 @@ namespace MusicCastScheduler.Services
 			foreach (var localIPAddress in GetLocalIPAddresses())
 			{
 				var subnetMask = MusicCastDeviceStore.GetSubnetMask(IPAddress.Parse(localIPAddress));
-				if (MusicCastDeviceStore.CheckWhetherInSameNetwork(localIPAddress, subnetMask.ToString(), device.DescriptionLocation.Host))
+				if (subnetMask != null && MusicCastDeviceStore.CheckWhetherInSameNetwork(localIPAddress, subnetMask.ToString(), device.DescriptionLocation.Host))
 				{
 					return true;
 				}
@@ -577,23 +581,21 @@ namespace MusicCastScheduler.Services
 		}
 
 		/// <summary>
-		/// The first mask found is cached in the static subnet and then returned for every later
-		/// address. If the address matches no adapter, the result is null.
+		/// The mask of the adapter that holds the address, read anew on each call. If the address
+		/// matches no adapter, the result is null.
 		/// </summary>
 		private static IPAddress GetSubnetMask(IPAddress address)
 		{
-			if (subnet == null)
+			IPAddress subnet = null;
+			foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
 			{
-				foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
+				foreach (UnicastIPAddressInformation unicastIPAddressInformation in adapter.GetIPProperties().UnicastAddresses)
 				{
-					foreach (UnicastIPAddressInformation unicastIPAddressInformation in adapter.GetIPProperties().UnicastAddresses)
+					if (unicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetwork)
 					{
-						if (unicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetwork)
+						if (address.Equals(unicastIPAddressInformation.Address))
 						{
-							if (address.Equals(unicastIPAddressInformation.Address))
-							{
-								subnet = unicastIPAddressInformation.IPv4Mask;
-							}
+							subnet = unicastIPAddressInformation.IPv4Mask;
 						}
 					}
 				}
