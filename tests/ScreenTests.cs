@@ -203,6 +203,16 @@ public class ScreenTests : AppTest
         await Ui.Tap(await Ui.Shown<WeeklyPatternPage>(devices), "Delete");
         await WaitFor(() => devices.CurrentPage == schedule && scheduleViewModel.WeeklyPatterns.Count == 0);
         Assert.Empty(scheduleViewModel.Item.WeeklyPatterns);
+
+        // Back, then the same schedule again: a pattern added there is added once.
+        await OnMain(() => devices.PopAsync());
+        var again = await OpenSchedule(await Ui.Shown<SettingsPage>(devices), 0);
+        Assert.Same(scheduleViewModel, again.BindingContext);
+        await Ui.Tap(again, "Add Pattern");
+        await Ui.Tap(await Ui.Shown<WeeklyPatternPage>(devices), "OK");
+        await WaitFor(() => devices.CurrentPage == again);
+        Assert.Single(scheduleViewModel.Item.WeeklyPatterns);
+        Assert.Single(scheduleViewModel.WeeklyPatterns);
     }
 
     [Fact]

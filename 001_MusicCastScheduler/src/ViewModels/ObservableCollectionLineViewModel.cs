@@ -7,15 +7,13 @@ namespace MusicCastScheduler.ViewModels
 {
     /// <summary>
     /// Line list whose entries report their own edits back, so that changing a line's text or font
-    /// refreshes the bound view.
+    /// refreshes the bound view. Changes lock the list itself, as the bound view's reads do.
     /// </summary>
     public class ObservableCollectionLineViewModel : ObservableCollection<ObservableLineViewModel>
     {
-        object lockObj = new object();
-
         public ObservableLineViewModel Add(string text = "", FontAttributes fontAttributes = FontAttributes.None)
         {
-            lock (lockObj)
+            lock (this)
             {
                 var ret = new ObservableLineViewModel(this) { Text = text, FontAttributes = fontAttributes };
                 Add(ret);
@@ -25,7 +23,7 @@ namespace MusicCastScheduler.ViewModels
 
         internal void EntryChanged(ObservableLineViewModel entry)
         {
-            lock (lockObj)
+            lock (this)
             {
                 // Assigning the same entry to its own index raises a Replace notification, which
                 // makes the view redraw that row. Entries no longer in the list are ignored.
@@ -37,7 +35,7 @@ namespace MusicCastScheduler.ViewModels
 
         public void LockedClear()
         {
-            lock (lockObj)
+            lock (this)
             {
                 Clear();
             }

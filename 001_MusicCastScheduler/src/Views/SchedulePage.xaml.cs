@@ -21,7 +21,8 @@ namespace MusicCastScheduler.Views
 
     /// <summary>
     /// Subscriptions are made here and never removed in this class, so each constructed page stays
-    /// registered for pattern messages from any WeeklyPatternPage.
+    /// registered for pattern messages from any WeeklyPatternPage; a new pattern is added only by
+    /// the page that the pattern page was opened from.
     /// </summary>
     public SchedulePage(ScheduleViewModel viewModel)
     {
@@ -122,6 +123,8 @@ namespace MusicCastScheduler.Views
     }
     void OnAddPattern( WeeklyPatternPage page, WeeklyActionPattern pattern )
     {
+      if (!page.Navigation.NavigationStack.Contains( this ))
+        return;
       // The model list and the bound view model list are kept in step.
       viewModel.Item.WeeklyPatterns.Add( pattern );
       viewModel.WeeklyPatterns.Add( new WeeklyPatternViewModel( viewModel, pattern, false ) );

@@ -29,14 +29,14 @@ namespace MusicCastScheduler.Views
 
 			InitializeComponent();
 
-			// Devices load off the UI thread, so the binding context and message subscriptions
-			// appear only after this completes; handlers cannot fire before _viewModel is set.
+			// Devices load off the UI thread, then the binding context is set on it; the message
+			// subscriptions follow, so handlers cannot fire before _viewModel is set.
 			_ = Task.Run(async () =>
 			{
 				var devices = await ServiceFactory.Current.GetMusicCastDeviceStore().GetItemsAsync(false, true);
 				_devices = devices.ToList();
 
-				BindingContext = _viewModel = new SettingsViewModel(clonedSettings, _devices);
+				await Device.InvokeOnMainThreadAsync(() => BindingContext = _viewModel = new SettingsViewModel(clonedSettings, _devices));
 
 				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, "MsgAddSchedule", OnAddSchedule);
 				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, "MsgSaveSchedule", OnSaveSchedule);
