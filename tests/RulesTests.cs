@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MusicCastScheduler.Models;
+using MusicCastScheduler.Services;
 using MusicCastScheduler.Views;
 using Xunit;
 
@@ -31,6 +32,26 @@ public class RulesTests : AppTest
 
         Assert.Equal(code, command.ResponseCode);
         Assert.Equal(text, command.ResponseText);
+    }
+
+    [Fact]
+    public void APatternIsInAnIntervalThatHoldsOneOfItsTimes()
+    {
+        var pattern = new WeeklyActionPattern(Days.WeekDays(), new TimeSpan(7, 0, 0), new List<MCActionKind>());
+        var monday = new DateTime(2026, 12, 14);
+
+        Assert.True(pattern.InInterval(monday.AddHours(6), monday.AddHours(8)));
+        Assert.False(pattern.InInterval(monday.AddHours(8), monday.AddHours(20)));
+        Assert.True(pattern.InInterval(monday.AddHours(-1), monday.AddHours(7.5)));
+        Assert.False(pattern.InInterval(monday.AddDays(-2), monday.AddHours(6)));
+    }
+
+    [Fact]
+    public void ZoneVolumeCommandsTakeTheZoneThenTheNumber()
+    {
+        Assert.Equal("YamahaExtendedControl/v1/zone2/setVolume?volume=30", string.Format(MusicCastDeviceService.DirectVolume_ZoneNum, "zone2", 30));
+        Assert.Equal("YamahaExtendedControl/v1/zone2/setVolume?volume=up&step=3", string.Format(MusicCastDeviceService.VolIncSteps_ZoneNum, "zone2", 3));
+        Assert.Equal("YamahaExtendedControl/v1/zone2/setVolume?volume=down&step=3", string.Format(MusicCastDeviceService.VolDecSteps_ZoneNum, "zone2", 3));
     }
 
     [Fact]

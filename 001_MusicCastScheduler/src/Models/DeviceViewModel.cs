@@ -70,6 +70,7 @@ namespace MusicCastScheduler.Models
             OnPropertyChanged(nameof(IsSticky));
             OnPropertyChanged(nameof(Online));
             OnPropertyChanged(nameof(TextColor));
+            OnPropertyChanged(nameof(IconColor));
         }
 
         #region Device Info

@@ -73,7 +73,7 @@ namespace MusicCastScheduler.Models
 			if (command.BeforeSend == null || await command.BeforeSend.Invoke(this))
 			{
 				var checkResult = new MCCommandCheckResult();
-				while (!checkResult.Succeeded && checkResult.TryNo <= 5)
+				while (!checkResult.Succeeded && checkResult.TryNo < MCCommandCheckResult.MaxSendTries)
 				{
 					if (checkResult.TryNo > 0)
 						await Task.Delay(2000);

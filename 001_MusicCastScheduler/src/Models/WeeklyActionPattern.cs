@@ -59,9 +59,10 @@ namespace MusicCastScheduler.Models
 			if (to.Subtract(from) > oneWeek)
 				from = to.Subtract(oneWeek);
 
-			for (DateTime date = from; date < to; date = date.AddDays(1))
+			for (DateTime date = from.Date; date < to; date = date.AddDays(1))
 			{
-				if (Days[date.DayOfWeek]) return true;
+				var time = date.Add(TimeOfDay);
+				if (Days[date.DayOfWeek] && time >= from && time < to) return true;
 			}
 			return false;
 		}

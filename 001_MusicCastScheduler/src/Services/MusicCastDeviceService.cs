@@ -198,11 +198,11 @@ namespace MusicCastScheduler.Services
         public const string SetMuteOn = "YamahaExtendedControl/v1/main/setMute?enable=true";
         public const string SetMuteOff = "YamahaExtendedControl/v1/main/setMute?enable=false";
 
-        public const string DirectVolume_ZoneNum = "YamahaExtendedControl/v1/{0}/setVolume?volume={0}";
+        public const string DirectVolume_ZoneNum = "YamahaExtendedControl/v1/{0}/setVolume?volume={1}";
         public const string VolInc_Zone = "YamahaExtendedControl/v1/{0}/setVolume?volume=up";
         public const string VolDec_Zone = "YamahaExtendedControl/v1/{0}/setVolume?volume=down";
-        public const string VolIncSteps_ZoneNum = "YamahaExtendedControl/v1/{0}/setVolume?volume=up&step={0}";
-        public const string VolDecSteps_ZoneNum = "YamahaExtendedControl/v1/{0}/setVolume?volume=down&step={0}";
+        public const string VolIncSteps_ZoneNum = "YamahaExtendedControl/v1/{0}/setVolume?volume=up&step={1}";
+        public const string VolDecSteps_ZoneNum = "YamahaExtendedControl/v1/{0}/setVolume?volume=down&step={1}";
         public const string SetMuteOn_Zone = "YamahaExtendedControl/v1/{0}/setMute?enable=true";
         public const string SetMuteOff_Zone = "YamahaExtendedControl/v1/{0}/setMute?enable=false";
 
