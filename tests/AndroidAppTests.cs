@@ -77,6 +77,7 @@ public class AndroidAppTests : AppTest
 
         Assert.Equal(new[] { "main/setPower?power=on", "main/setVolume?volume=25" }, TestSpeakers.Kitchen.Commands(before));
         Assert.Matches(@"Notification \d+: Kitchen .* \| PowerOn", output);
+        Assert.Contains("Forms: MainPage appears", output);
     }
 
     [Fact]
@@ -89,7 +90,7 @@ public class AndroidAppTests : AppTest
 
         var output = await BootPhone(settings, "on start job", 15);
 
-        Assert.Equal(before, TestSpeakers.Kitchen.Requests.Count);
+        Assert.Empty(TestSpeakers.Kitchen.Commands(before));
         Assert.DoesNotContain("job 1 finished", output);
     }
 }

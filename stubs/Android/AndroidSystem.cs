@@ -72,6 +72,12 @@ namespace Android
             Start(app);
             var type = app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Console.WriteLine($"ActivityManager: START {PackageName}/{type.FullName}");
+            return StartActivity(type);
+        }
+
+        /// <summary>Creates the activity and runs OnCreate(null), OnStart and OnResume on the main thread.</summary>
+        internal static Task<Activity> StartActivity(Type type)
+        {
             return RunOnMainThread(() =>
             {
                 var activity = (Activity)Activator.CreateInstance(type);

@@ -45,12 +45,15 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// Only the system's battery optimisation request is known here; it is answered as a user
-        /// allowing it would, exempting the package.
+        /// Starts an intent that names one of the app's activities; of the system's activities only
+        /// the battery optimisation request is known here, answered as a user allowing it would,
+        /// exempting the package.
         /// </summary>
         public void StartActivity(Intent intent)
         {
             Console.WriteLine($"ActivityManager: START {intent}");
+            if (intent.Component != null && typeof(Activity).IsAssignableFrom(intent.Component.Type))
+                AndroidSystem.StartActivity(intent.Component.Type);
             var data = intent.Data?.ToString() ?? "";
             if (intent.Action == Android.Provider.Settings.ActionRequestIgnoreBatteryOptimizations && data.StartsWith("package:"))
             {

@@ -152,6 +152,12 @@ namespace Android.Gms.Ads
         public AdSize AdSize { get; set; }
         public string AdUnitId { get; set; }
         public AdListener AdListener { get; set; }
+
+        public void LoadAd(AdRequest request)
+        {
+            Console.WriteLine($"Ads: banner {AdUnitId} loaded (a placeholder)");
+            AdListener?.OnAdLoaded();
+        }
     }
 }
 

@@ -1,6 +1,6 @@
 // Stands in for what an Android phone does for the Lite app, and no more. With no argument the user
 // taps the app's icon: its MainLauncher activity starts. With "boot" the phone has just started:
-// BOOT_COMPLETED goes to the app's receivers, and no activity starts. Runs until Ctrl+C or SIGTERM,
+// BOOT_COMPLETED goes to the app's receivers. Runs until Ctrl+C or SIGTERM,
 // when the user leaves the activity (OnPause, OnStop) before the process ends.
 using System;
 using System.Runtime.InteropServices;

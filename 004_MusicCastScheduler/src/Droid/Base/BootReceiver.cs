@@ -27,7 +27,7 @@ namespace MusicCastScheduler.Droid.Base
                 var mainActivity = new Intent(context, typeof(MainActivity_Lite));
                 mainActivity.AddCategory(Intent.CategoryHome);
                 mainActivity.AddFlags(ActivityFlags.NewTask);
-                context.StartService(mainActivity);
+                context.StartActivity(mainActivity);
 
                 // The receiver can run without the activity being created, so the shared hooks are
                 // set here too.

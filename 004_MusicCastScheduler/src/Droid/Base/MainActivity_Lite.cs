@@ -33,9 +33,9 @@ namespace MusicCastScheduler.Droid.Base
         public static void EnsureInit(Context context)
         {
             App.LogException = LogException;
-            // ??= keeps the first instance, so its notification factory always uses the context
-            // from the first call.
-            App.VersionFunctions ??= new LiteFunctions(() => new UserNotifications(context));
+            // ??= keeps the first instance; its notification factory uses the application context,
+            // which outlives the receiver or activity of the first call.
+            App.VersionFunctions ??= new LiteFunctions(() => new UserNotifications(context.ApplicationContext));
         }
 
         /// <summary>

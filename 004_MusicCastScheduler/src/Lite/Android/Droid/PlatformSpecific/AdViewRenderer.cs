@@ -74,6 +74,8 @@ namespace MusicCastScheduler.Lite.Android.Droid.PlatformSpecific
             var layoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent);
             adView.LayoutParameters = layoutParams;
 
+            adView.LoadAd(new AdRequest.Builder().Build());
+
             return adView;
         }
 
