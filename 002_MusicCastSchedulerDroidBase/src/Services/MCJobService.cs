@@ -108,10 +108,12 @@ namespace MusicCastScheduler.Droid.Base.Services
             }
 
             Log.Info(Tag, "on start job: " + args.JobId);
-            // When scheduling is disabled the job still reports that it is running, and it is not
-            // finished here.
+            // When scheduling is disabled there is nothing to run, so the job ends here.
             if (!App.Settings.Enabled)
-                return true;
+            {
+                jobParamsMap.Remove(args);
+                return false;
+            }
 
             // Returning true keeps the job running while the dispatch runs on a background thread;
             // JobFinished ends it without a reschedule.
@@ -124,6 +126,7 @@ namespace MusicCastScheduler.Droid.Base.Services
                 // messenger has arrived through OnStartCommand.
                 if (callback != null)
                     SendMessage(2, callback);
+                jobParamsMap.Remove(args);
                 JobFinished(args, false);
             });
 
