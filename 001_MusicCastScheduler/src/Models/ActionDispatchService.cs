@@ -122,11 +122,13 @@ namespace MusicCastScheduler.Models
 			return sent;
 		}
 
+		public const string DeviceUnavailable = "Device was unavailable.";
+
 		private static void LogUnavailableDevice(string deviceID)
 		{
 			var failedLog = new MCSendCommand(-1, MCActionKind.None, string.Empty, false, null);
 			failedLog.DateTime = DateTime.Now;
-			failedLog.Response = "Device was unavailable.";
+			failedLog.Response = DeviceUnavailable;
 			LogChanges(deviceID, new List<MCSendCommand> { failedLog });
 		}
 

@@ -119,7 +119,7 @@ namespace MusicCastScheduler.Services
         {
             // A response code of 0 means success; any other code shows the device's response text
             // instead. No reply list means the device was not found.
-            var sentStatus = sent == null ? "Device was unavailable." : String.Join(". ", sent.Select(c => c.Kind.ToString().ToPretty() + ": " + (c.ResponseCode == 0 ? "OK" : c.ResponseText) + "\r\n"));
+            var sentStatus = sent == null ? ActionDispatchService.DeviceUnavailable : String.Join(". ", sent.Select(c => c.Kind.ToString().ToPretty() + ": " + (c.ResponseCode == 0 ? "OK" : c.ResponseText) + "\r\n"));
             var heading = TextTools.With("Send to {0}: {1}\r\nEnd.", to.Text, sentStatus);
             statusCallback(heading);
             // Errors collected on the reloaded device item are reported after the summary.

@@ -73,7 +73,7 @@ namespace MusicCastScheduler.Views
                     var cmds = await dispatcher.SendPatternsToDevice(deviceId, store, new List<WeeklyActionPattern>{ viewModel.Item }, true);
                     // A response code of 0 is shown as OK; any other code shows the device's
                     // response text. No reply list means the device was not found.
-                    var resultText = cmds == null ? "Device was unavailable." : string.Join(". ", cmds.Select(c => $"{c.Kind.ToString().ToPretty()}:{(c.ResponseCode == 0 ? "OK" : c.ResponseText)}"));
+                    var resultText = cmds == null ? ActionDispatchService.DeviceUnavailable : string.Join(". ", cmds.Select(c => $"{c.Kind.ToString().ToPretty()}:{(c.ResponseCode == 0 ? "OK" : c.ResponseText)}"));
                     await DisplayAlert("Sent to " + deviceId, resultText, "Ok");
                 }
             }
