@@ -84,8 +84,9 @@ public class DispatchTests : AppTest
     [Fact]
     public async Task ASearchFindsBothSpeakersAndKeepsARememberedOneOffline()
     {
-        // A store as at app start, before any search.
-        typeof(MusicCastDeviceStore).GetField("_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        // A store that holds no device, as at app start. The list is emptied rather than dropped, so
+        // a search still running from an earlier test keeps a list to count.
+        ((ThreadSafeListWithLock<MusicCastDevice>)typeof(MusicCastDeviceStore).GetField("_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))?.Clear();
         App.KnownDevices.Items.Add(new KnownDevice { Name = "Bedroom", IP = "127.0.0.4", ModelName = "WX-021", Seen = DateTime.Now.AddDays(-2) });
 
         var devices = (await store.GetItemsAsync(true, true)).ToList();
