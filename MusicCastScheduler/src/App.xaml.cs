@@ -80,8 +80,8 @@ namespace MusicCastScheduler
             // Set before the store is created and queried.
             MusicCastDeviceStore.XamarinFormsIsInitialized = true;
             var musicCastDeviceStore = new MusicCastDeviceStore();
-            List<MusicCastDevice> Items = (await musicCastDeviceStore.GetItemsAsync(forceRefresh: true, includeOffline: true)).ToList();
-            MessagingCenter.Send<App, List<MusicCastDevice>>(this, MsgDevicesFoundFirstTime, Items);
+            List<MusicCastDevice> items = (await musicCastDeviceStore.GetItemsAsync(forceRefresh: true, includeOffline: true)).ToList();
+            MessagingCenter.Send<App, List<MusicCastDevice>>(this, MsgDevicesFoundFirstTime, items);
         }
     }
 }

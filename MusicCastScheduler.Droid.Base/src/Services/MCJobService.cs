@@ -24,7 +24,7 @@ namespace MusicCastScheduler.Droid.Base.Services
         /// Parameters of jobs started but not yet finished, oldest first; CallJobFinished releases
         /// them in that order.
         /// </summary>
-        private readonly List<JobParameters> jobParamsMap = new List<JobParameters>();
+        private readonly List<JobParameters> pendingJobParams = new List<JobParameters>();
         private JobScheduler _owner;
 
         Messenger callback;
@@ -53,8 +53,8 @@ namespace MusicCastScheduler.Droid.Base.Services
 
         private void StartForegroundWithNotification()
         {
-            var nfcation = UserNotifications.GetNotification("Title", "text", false);
-            StartForeground(1, nfcation);
+            var notification = UserNotifications.GetNotification("Title", "text", false);
+            StartForeground(1, notification);
         }
 
         public override void OnDestroy()
@@ -101,7 +101,7 @@ namespace MusicCastScheduler.Droid.Base.Services
         public override bool OnStartJob(JobParameters args)
         {
             
-            jobParamsMap.Add(args);
+            pendingJobParams.Add(args);
             if (_owner != null)
             {
                 _owner.OnReceivedStartJob(args);
@@ -111,7 +111,7 @@ namespace MusicCastScheduler.Droid.Base.Services
             // When scheduling is disabled there is nothing to run, so the job ends here.
             if (!App.Settings.Enabled)
             {
-                jobParamsMap.Remove(args);
+                pendingJobParams.Remove(args);
                 return false;
             }
 
@@ -120,13 +120,13 @@ namespace MusicCastScheduler.Droid.Base.Services
             System.Threading.Tasks.Task.Run(async () =>
             {
                 ServiceFactory.Current.EnsureInit(new WifiService(), new BatteryMgrService());
-                var owner = new ActionDispatchService(UserNotifications);
-                await owner.SendActionsToDevices();
+                var dispatcher = new ActionDispatchService(UserNotifications);
+                await dispatcher.SendActionsToDevices();
                 // Code 2 tells the screen that the actions were sent. It is skipped if no
                 // messenger has arrived through OnStartCommand.
                 if (callback != null)
                     SendMessage(2, callback);
-                jobParamsMap.Remove(args);
+                pendingJobParams.Remove(args);
                 JobFinished(args, false);
             });
 
@@ -135,7 +135,7 @@ namespace MusicCastScheduler.Droid.Base.Services
 
         public override bool OnStopJob(JobParameters args)
         {
-            jobParamsMap.Remove(args);
+            pendingJobParams.Remove(args);
             if (_owner != null)
             {
                 _owner.OnReceivedStopJob();
@@ -164,13 +164,13 @@ namespace MusicCastScheduler.Droid.Base.Services
         /// </summary>
         public bool CallJobFinished()
         {
-            if (jobParamsMap.Count == 0)
+            if (pendingJobParams.Count == 0)
             {
                 return false;
             }
 
-            var j = jobParamsMap[0];
-            jobParamsMap.Remove(j);
+            var j = pendingJobParams[0];
+            pendingJobParams.Remove(j);
             JobFinished(j, false);
             return true;
         }

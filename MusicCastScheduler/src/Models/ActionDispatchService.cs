@@ -151,9 +151,9 @@ namespace MusicCastScheduler.Models
 				 && !lastPowerOnAction.Equals(default(WeeklyActionPattern))
 			)
 			{
-				var pwOnIx = selectedPatterns.IndexOf(lastPowerOffAction);
-				var pwOffIx = selectedPatterns.IndexOf(lastPowerOnAction);
-				if (pwOnIx > pwOffIx)
+				var pwOffIx = selectedPatterns.IndexOf(lastPowerOffAction);
+				var pwOnIx = selectedPatterns.IndexOf(lastPowerOnAction);
+				if (pwOffIx > pwOnIx)
 					mask.Add(MCActionKind.PowerOn);
 				else
 					mask.Add(MCActionKind.Standby);

@@ -153,8 +153,8 @@ namespace MusicCastScheduler.Services
                             bool mutedOff = await SendAction(device, MCActionKind.SetMuteOff, result);
                             UpdateResultLine(result, muteTextLine, muteLineFormat, mutedOff, "OK", "Could Not Turn Mute Off");
 
-                            bool PowerOff = await SendAction(device, MCActionKind.Standby, result);
-                            UpdateResultLine(result, powerTextLine, powerLineFormat, PowerOff, "OK", "Could Not Power Off");
+                            bool poweredOff = await SendAction(device, MCActionKind.Standby, result);
+                            UpdateResultLine(result, powerTextLine, powerLineFormat, poweredOff, "OK", "Could Not Power Off");
 
                             if (wasPoweredOn)
                             {
@@ -221,8 +221,8 @@ namespace MusicCastScheduler.Services
             // field, not a property. If it doesn't match, GetField returns null and the check
             // throws; the caller catches this and reports it as the result. A value whose text
             // form is empty or whitespace counts as missing.
-            var _text = string.IsNullOrWhiteSpace($"{obj.GetType().GetField(name).GetValue(obj)}") ? $"{name} Missing" : "";
-            if (!string.IsNullOrWhiteSpace(_text))
+            var missingText = string.IsNullOrWhiteSpace($"{obj.GetType().GetField(name).GetValue(obj)}") ? $"{name} Missing" : "";
+            if (!string.IsNullOrWhiteSpace(missingText))
             {
                 // This joins several missing fields with ", ", giving for example "device_id
                 // Missing, model_name Missing".
@@ -230,7 +230,7 @@ namespace MusicCastScheduler.Services
                 {
                     text = text.AppendIfNotEmpty(", ");
                 }
-                text += _text;
+                text += missingText;
             }
         }
         void CheckArrayNotEmpty<T>(T[] obj, string fieldName, ref string text)

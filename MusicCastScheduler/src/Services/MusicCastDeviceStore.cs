@@ -166,9 +166,9 @@ namespace MusicCastScheduler.Services
 				// First() throws if the host has no IPv4 address. The catch below then ends the
 				// search.
 				var ip = GetLocalIPAddresses().First();
-				var _socketFactory = new SocketFactory(ip.ToString());
+				var socketFactory = new SocketFactory(ip.ToString());
 				var tasks = new List<Task>();
-				using (var localPortserver = new SsdpCommunicationsServer(_socketFactory, localPort))
+				using (var localPortserver = new SsdpCommunicationsServer(socketFactory, localPort))
 				{
 					using (var deviceLocator = new SsdpDeviceLocator(localPortserver))
 					{

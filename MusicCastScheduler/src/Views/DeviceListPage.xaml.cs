@@ -62,12 +62,12 @@ namespace MusicCastScheduler.Views
         {
             // Both lists use this handler, so the sender's binding context must be a
             // DeviceViewModel or the cast throws.
-            var _deviceViewModel = (DeviceViewModel)((BindableObject)sender).BindingContext;            
+            var deviceViewModel = (DeviceViewModel)((BindableObject)sender).BindingContext;            
             
             // Rows without an Item open no details page.
-            if (_deviceViewModel.Item != null)
+            if (deviceViewModel.Item != null)
             {
-                await Navigation.PushAsync(new DevicePage(_deviceViewModel, this.viewModel));
+                await Navigation.PushAsync(new DevicePage(deviceViewModel, this.viewModel));
             }
         }
 
