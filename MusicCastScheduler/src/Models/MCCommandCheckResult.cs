@@ -6,10 +6,10 @@ namespace MusicCastScheduler.Models
     /// </summary>
     public class MCCommandCheckResult
     {
-        public const int MSecWaitBetweenRetries = 2;
+        public const int SecWaitBetweenRetries = 2;
         public const int MaxSendTries = 5;
 
-        public const int MSecWaitBetweenResultPolls = 1;
+        public const int SecWaitBetweenResultPolls = 1;
         public const int MaxResultPollTriesForEachSend = 4;
 
         public int TryNo;

@@ -76,7 +76,7 @@ namespace MusicCastScheduler.Models
 				while (!checkResult.Succeeded && checkResult.TryNo < MCCommandCheckResult.MaxSendTries)
 				{
 					if (checkResult.TryNo > 0)
-						await Task.Delay(2000);
+						await Task.Delay(TimeSpan.FromSeconds(MCCommandCheckResult.SecWaitBetweenRetries));
 					checkResult.TryNo++;
 					await RobustSend(command);
 					checkResult.Succeeded = command.ResponseCode == 0;
@@ -85,10 +85,10 @@ namespace MusicCastScheduler.Models
 						int pollTry = 1;
 						do
 						{
-							await Task.Delay(1000);
+							await Task.Delay(TimeSpan.FromSeconds(MCCommandCheckResult.SecWaitBetweenResultPolls));
 							await command.AfterSend.Invoke(this, checkResult);
 							pollTry++;
-						} while (!checkResult.Succeeded && pollTry <= 4);
+						} while (!checkResult.Succeeded && pollTry <= MCCommandCheckResult.MaxResultPollTriesForEachSend);
 					}
 				}
 			}
