@@ -36,7 +36,7 @@ namespace MusicCastScheduler
 
             // Device lookup waits until the list view model reports it is ready, rather than
             // running at startup.
-            Xamarin.Forms.MessagingCenter.Subscribe<DeviceListViewModel>(this, "MsgDisplayReadyToShowDevices", GetDevicesFirstTime);
+            Xamarin.Forms.MessagingCenter.Subscribe<DeviceListViewModel>(this, DeviceListViewModel.MsgDisplayReadyToShowDevices, GetDevicesFirstTime);
         }
 
         protected override void OnStart()

@@ -154,7 +154,7 @@ namespace MusicCastScheduler.Droid.Base.Services
         public void ScheduleJob(JobInfo jobInfo)
         {
             ThrowHelper.ThrowIfNull(jobInfo, nameof(jobInfo));
-            var jobscheduler = (Android.App.Job.JobScheduler)GetSystemService("jobscheduler");
+            var jobscheduler = (Android.App.Job.JobScheduler)GetSystemService(JobSchedulerService);
             var result = jobscheduler.Schedule(jobInfo);
             Log.Info(Tag, "Scheduling job: " + ((result == Android.App.Job.JobScheduler.ResultSuccess) ? "Success" : "Failure"));
         }

@@ -16,7 +16,7 @@ namespace MusicCastScheduler.Droid.Base.Services
         /// </summary>
         int messageID = 0;
         public Notification InitialNotification;
-        NotificationChannel channel = new NotificationChannel("my_channel_01", "MCScheduler", NotificationImportance.Default);
+        NotificationChannel channel = new NotificationChannel(CHANNEL_ID, "MCScheduler", NotificationImportance.Default);
         NotificationManager manager;
         private Context _context;
 

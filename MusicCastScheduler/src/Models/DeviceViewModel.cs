@@ -1,4 +1,5 @@
 using MusicCastScheduler.ViewModels;
+using MusicCastScheduler.Tools;
 using Loft.Tools.General;
 using Xamarin.Forms;
 using System;
@@ -131,7 +132,7 @@ namespace MusicCastScheduler.Models
             var dt = App.CommunicationStatus.GetLastDate(id);
             // DateTime.MinValue from the status store means the device has never been contacted.
             if (dt != DateTime.MinValue)
-                return dt.ToString("yyyy-MM-dd HH-mm-ss");
+                return dt.ToString(DateTools.FullFormat);
             else
                 return "(Never)";
 
@@ -169,7 +170,7 @@ namespace MusicCastScheduler.Models
             foreach (var weeklyPattern in weeklyPatterns)
             {
                 // "hhmm" has no separator between hours and minutes.
-                var timeOfDay = weeklyPattern.TimeOfDay.ToString("hhmm")
+                var timeOfDay = weeklyPattern.TimeOfDay.ToString(DateTools.TimeSpanFormatCompact)
                     + " " + string.Join(", ", weeklyPattern.Days.ToDaysOfWeek());
 
                 var actions = string.Join(", ", weeklyPattern.Actions.Select(a => a.ToString().ToPretty()));

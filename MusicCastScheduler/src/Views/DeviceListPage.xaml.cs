@@ -26,7 +26,7 @@ namespace MusicCastScheduler.Views
             InitializeComponent();
             
             BindingContext = viewModel = new DeviceListViewModel();
-            MessagingCenter.Subscribe<App, List<MusicCastDevice>>(this, "MsgDevicesFoundFirstTime", OnDevicesFound);
+            MessagingCenter.Subscribe<App, List<MusicCastDevice>>(this, App.MsgDevicesFoundFirstTime, OnDevicesFound);
         }
 
         //Show the device list introduction once, when devices are first found and no schedule uses a device
@@ -93,7 +93,7 @@ namespace MusicCastScheduler.Views
             if (!App.DevicesEverLoaded)
             {
                 App.DevicesEverLoaded = true;
-                viewModel.AddSticky(null, "Welcome to " + App.VersionFunctions.ProductName + " 1.58", "Copyright 2020 Contoso Software");
+                viewModel.AddSticky(null, "Welcome to " + App.VersionFunctions.ProductName + " " + App.Version, "Copyright 2020 Contoso Software");
                 viewModel.AddSticky(null, "MusicCast is a Registered Trademark", " of the Yamaha Corporation. www.yamaha.com");
 
                 //Delay so that the UI is displayed first                

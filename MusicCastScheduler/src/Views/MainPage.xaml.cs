@@ -20,7 +20,7 @@ namespace MusicCastScheduler.Views
             MasterBehavior = MasterBehavior.SplitOnPortrait;
             // Keeping the XAML-built Detail under key 0 means a request for id 0 reuses it instead
             // of building a new page.
-            MenuPages.Add(0, (NavigationPage)Detail);  // Add "Devices" page (default "Detail" page)
+            MenuPages.Add((int)MenuItemType.Devices, (NavigationPage)Detail);  // Add "Devices" page (default "Detail" page)
         }
 
         // --- OnAppearing

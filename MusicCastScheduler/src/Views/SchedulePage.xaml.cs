@@ -39,9 +39,9 @@ namespace MusicCastScheduler.Views
         ToolbarItems.Insert( 0, ti );
       }
 
-      MessagingCenter.Subscribe<WeeklyPatternPage, WeeklyActionPattern>( this, "MsgAddPattern", OnAddPattern );
-      MessagingCenter.Subscribe<WeeklyPatternPage, WeeklyActionPattern>( this, "MsgSavePattern", OnSavePattern );
-      MessagingCenter.Subscribe<WeeklyPatternPage, WeeklyActionPattern>( this, "MsgDeletePattern", OnDeletePattern );
+      MessagingCenter.Subscribe<WeeklyPatternPage, WeeklyActionPattern>( this, WeeklyPatternPage.MsgAddPattern, OnAddPattern );
+      MessagingCenter.Subscribe<WeeklyPatternPage, WeeklyActionPattern>( this, WeeklyPatternPage.MsgSavePattern, OnSavePattern );
+      MessagingCenter.Subscribe<WeeklyPatternPage, WeeklyActionPattern>( this, WeeklyPatternPage.MsgDeletePattern, OnDeletePattern );
     }
     protected override void OnAppearing()
     {

@@ -38,10 +38,10 @@ namespace MusicCastScheduler.Views
 
 				await Device.InvokeOnMainThreadAsync(() => BindingContext = _viewModel = new SettingsViewModel(clonedSettings, _devices));
 
-				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, "MsgAddSchedule", OnAddSchedule);
-				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, "MsgSaveSchedule", OnSaveSchedule);
-				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, "MsgDeleteSchedule", OnDeleteSchedule);
-				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, "MsgCloneSchedule", OnCloneSchedule);
+				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, SchedulePage.MsgAddSchedule, OnAddSchedule);
+				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, SchedulePage.MsgSaveSchedule, OnSaveSchedule);
+				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, SchedulePage.MsgDeleteSchedule, OnDeleteSchedule);
+				MessagingCenter.Subscribe<SchedulePage, Schedule>(this, SchedulePage.MsgCloneSchedule, OnCloneSchedule);
 			});
 
 			if (System.Diagnostics.Debugger.IsAttached)
