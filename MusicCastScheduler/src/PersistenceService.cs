@@ -25,11 +25,9 @@ namespace MusicCastScheduler
 
         public Settings LoadSettings()
         {
-            string state = null;
-
             // Null is the "never saved" signal, since no stored value is ever null; an empty
             // string would still go to the deserializer.
-            state = Preferences.Get(PreferenceKeySettings, null);
+            string state = Preferences.Get(PreferenceKeySettings, null);
 
             if (state == null)
             {
@@ -70,8 +68,6 @@ namespace MusicCastScheduler
 
         public CommunicationStatus LoadCommunicationStatus()
         {
-            CommunicationStatus result;
-
             string state = Preferences.Get(PreferenceKeyCommunicationStatus, null);
 
             if (state == null)
@@ -79,7 +75,7 @@ namespace MusicCastScheduler
                 return new CommunicationStatus();
             }
 
-            result = Serializer.Deserialize<CommunicationStatus>(state);
+            CommunicationStatus result = Serializer.Deserialize<CommunicationStatus>(state);
 
             // A freshly loaded status matches what is stored, so it starts unchanged whatever flag
             // value was saved with it.
@@ -103,8 +99,7 @@ namespace MusicCastScheduler
                 return new KnownDevices();
             }
 
-            KnownDevices result = Serializer.Deserialize<KnownDevices>(state);
-            return result;
+            return Serializer.Deserialize<KnownDevices>(state);
         }
 
         public void SaveErrors(ErrorLogHolder errors)
@@ -122,9 +117,7 @@ namespace MusicCastScheduler
                 return new ErrorLogHolder();
             }
 
-            ErrorLogHolder result = Serializer.Deserialize<ErrorLogHolder>(state);
-
-            return result;
+            return Serializer.Deserialize<ErrorLogHolder>(state);
         }
     }
 }

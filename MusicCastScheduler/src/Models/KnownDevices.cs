@@ -47,8 +47,7 @@ namespace MusicCastScheduler.Models
                 byIP.Seen = DateTime.Now;
             }
 
-            var ps = new PersistenceService();
-            ps.SaveKnownDevices(this);
+            new PersistenceService().SaveKnownDevices(this);
         }
 
         /// <summary>
@@ -69,8 +68,7 @@ namespace MusicCastScheduler.Models
                     if (daysOffline > daysOfflineBeforeRemoval)
                     {
                         Items.Remove(byIP);
-                        var ps = new PersistenceService();
-                        ps.SaveKnownDevices(this);
+                        new PersistenceService().SaveKnownDevices(this);
                         return false;
                     }
                 }

@@ -79,9 +79,7 @@ namespace MusicCastScheduler.Models
                         .Replace("{\"response_code\":", string.Empty)
                         .Replace("}", string.Empty);
 
-                    var code = int.Parse(parsable);
-
-                    return code;
+                    return int.Parse(parsable);
                 }
                 catch
                 {

@@ -27,8 +27,7 @@ namespace MusicCastScheduler.Models
 			_store = store;
 			await RobustCommunication(async () =>
 			{
-				MusicCastDevice device = await _store.GetItemAsync(deviceID, LookUpDeviceMethod.DiscoverIfNotAlreadyFound);
-				this.Device = device;
+				Device = await _store.GetItemAsync(deviceID, LookUpDeviceMethod.DiscoverIfNotAlreadyFound);
 			});
 
 			return
@@ -47,10 +46,7 @@ namespace MusicCastScheduler.Models
 		{
 			await RobustCommunication(async () =>
 			{
-				var device = this.Device;
-				var Service = this.Service;
-				MCStatusInfo statusInfo = await Service.GetStatusInfoAsync();
-				device.StatusInfo = statusInfo;
+				Device.StatusInfo = await Service.GetStatusInfoAsync();
 			});
 			return Device.StatusInfo;
 		}
@@ -59,10 +55,7 @@ namespace MusicCastScheduler.Models
 		{
 			await RobustCommunication(async () =>
 			{
-				var device = this.Device;
-				var Service = this.Service;
-				MCNetUsbPlayInfo playInfo = await Service.GetNetUSBPlayInfoAsync();
-				device.NetUsbPlayInfo = playInfo;
+				Device.NetUsbPlayInfo = await Service.GetNetUSBPlayInfoAsync();
 			});
 			return Device.NetUsbPlayInfo;
 		}

@@ -13,8 +13,7 @@ namespace MusicCastScheduler.Models
 		public Schedule(string name)
 		{
 			Name = name;
-			string currentName = ServiceFactory.Current.GetWifiService().GetCurrentSSID().Trim(new char[] { '"' });
-			WifiNetworkID = currentName;
+			WifiNetworkID = ServiceFactory.Current.GetWifiService().GetCurrentSSID().Trim(new char[] { '"' });
 		}
 
 		public string Name { get; set; }

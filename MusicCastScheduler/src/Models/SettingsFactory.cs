@@ -8,8 +8,6 @@ namespace MusicCastScheduler.Models
 	{
 		static Schedule GetDefaultSchedule()
 		{
-			DateTime sunday = DateTime.Today; sunday.AddDays(-(int)sunday.DayOfWeek);
-
 			MCActionKind[] powerOnActionKinds = new MCActionKind[]
 			{
 				MCActionKind.PowerOn
@@ -28,8 +26,7 @@ namespace MusicCastScheduler.Models
 			patterns.Add(Days.WeekEnd(), new TimeSpan(10, 0, 0), powerOnActionKinds);
 			patterns.Add(weekDaysNoFriday, new TimeSpan(23, 0, 0), powerOffActionKind);
 			patterns.Add(new Days(DayOfWeek.Saturday, DayOfWeek.Sunday), new TimeSpan(1, 0, 0), powerOffActionKind);
-			string currentName = ServiceFactory.Current.GetMusicCastDeviceStore().GetWifiID();
-			defaultSchedule.WifiNetworkID = currentName;
+			defaultSchedule.WifiNetworkID = ServiceFactory.Current.GetMusicCastDeviceStore().GetWifiID();
 			return defaultSchedule;
 		}
 
@@ -48,8 +45,6 @@ namespace MusicCastScheduler.Models
 			Schedule defaultSchedule = new Schedule("Test Schedule");
 
 			var patterns = defaultSchedule.WeeklyPatterns;
-
-			DateTime sunday = DateTime.Today; sunday.AddDays(-(int)sunday.DayOfWeek);
 
 			MCActionKind[] powerOnActionKinds = new MCActionKind[]
 			{
@@ -74,8 +69,6 @@ namespace MusicCastScheduler.Models
 
 		static Schedule GetEnsureOnSchedule()
 		{
-			DateTime sunday = DateTime.Today; sunday.AddDays(-(int)sunday.DayOfWeek);
-
 			MCActionKind[] powerOnActionKinds = new MCActionKind[]
 			{
 				MCActionKind.PowerOn
@@ -86,8 +79,7 @@ namespace MusicCastScheduler.Models
 
 			Schedule onSchedule =
 				new Schedule() { Name = "Ensure On Schedule", Enabled = false };
-			string currentName = ServiceFactory.Current.GetMusicCastDeviceStore().GetWifiID();
-			onSchedule.WifiNetworkID = currentName;
+			onSchedule.WifiNetworkID = ServiceFactory.Current.GetMusicCastDeviceStore().GetWifiID();
 
 			var patterns = onSchedule.WeeklyPatterns;
 			patterns.Add(Days.WeekDays(), new TimeSpan(8, 0, 0), powerOnActionKinds);

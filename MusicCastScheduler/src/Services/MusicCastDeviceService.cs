@@ -89,8 +89,7 @@ namespace MusicCastScheduler.Services
         {
             try
             {
-                var r = JsonConvert.DeserializeObject<T>(status);
-                return r;
+                return JsonConvert.DeserializeObject<T>(status);
             }
             catch (Exception ex) { 
                 throw new Exception(typeof(T).Name + ":" + status, ex); 

@@ -178,8 +178,7 @@ namespace MusicCastScheduler.Services
 							{
 								deviceLocator.DeviceAvailable += deviceLocator_DeviceAvailable;
 								deviceLocator.StartListeningForNotifications();
-								var timeout_allDevices = deviceLocator.SearchAsync(TimeSpan.FromSeconds(99));
-								tasks.Add(timeout_allDevices);
+								tasks.Add(deviceLocator.SearchAsync(TimeSpan.FromSeconds(99)));
 							}
 							finally
 							{
@@ -187,8 +186,7 @@ namespace MusicCastScheduler.Services
 								try
 								{
 									anyPortDeviceLocator.DeviceAvailable += deviceLocator_DeviceAvailable;
-									var timeout_mediaRenderers = anyPortDeviceLocator.SearchAsync(TimeSpan.FromSeconds(99));
-									tasks.Add(timeout_mediaRenderers);
+									tasks.Add(anyPortDeviceLocator.SearchAsync(TimeSpan.FromSeconds(99)));
 
 								}
 								finally
@@ -470,7 +468,7 @@ namespace MusicCastScheduler.Services
 					await FindDevices(StorePopulationMethod.Accummulative);
 					justDiscoveredDevices = true;
 				}
-				var item = await Task.FromResult(_items.FirstOrDefault(s => s.NetworkStatus.network_name == network_name));
+				var item = _items.FirstOrDefault(s => s.NetworkStatus.network_name == network_name);
 
 				if (item != null && item.NetworkStatus?.ip_address != null)
 				{
@@ -500,15 +498,8 @@ namespace MusicCastScheduler.Services
 				SpinWait.SpinUntil(() => !IsSearching, 1000);
 				await FindDevices(StorePopulationMethod.Accummulative);
 			}
-			foreach (var d in _items)
-			{
-				if (d != null)
-				{
-					var id = d.ID;
-				}
-			}
 			// Callers receive a copy, so later changes to _items do not affect the returned list.
-			return await Task.FromResult(includeOffline ? _items.Clone() : _items.Clone().Where(i => i.Online).ToList());
+			return includeOffline ? _items.Clone() : _items.Clone().Where(i => i.Online).ToList();
 		}
 
 		public async Task RefreshItems(bool ifSearchingRefreshAfterwards = false, bool refreshOfflineDevices = false)

@@ -26,9 +26,8 @@ namespace MusicCastScheduler.Tools
             // Without a key there is nothing to look up, so the bound property gets null.
             if (Text == null) return null;
             // Uses the current culture at the time the page layout is loaded.
-            var result = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly)
+            return new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly)
                 .GetString(Text, CultureInfo.CurrentCulture);
-            return result;
         }
 
         public TranslateExtension()

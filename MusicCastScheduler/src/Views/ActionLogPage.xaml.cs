@@ -33,8 +33,7 @@ namespace MusicCastScheduler.Views
             // it is.
             if (viewModel.List.Count > 0)
             {
-                var x = viewModel.List.First();
-                ItemListView.ScrollTo(x, ScrollToPosition.Start, false);
+                ItemListView.ScrollTo(viewModel.List.First(), ScrollToPosition.Start, false);
             }
         }
 
@@ -44,8 +43,7 @@ namespace MusicCastScheduler.Views
             // is.
             if (viewModel.List.Count > 0)
             {
-                var x = viewModel.List.Last();
-                ItemListView.ScrollTo(x, ScrollToPosition.MakeVisible, false);
+                ItemListView.ScrollTo(viewModel.List.Last(), ScrollToPosition.MakeVisible, false);
             }
         }
 

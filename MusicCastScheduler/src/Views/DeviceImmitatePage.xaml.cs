@@ -21,7 +21,6 @@ namespace MusicCastScheduler.Views
             InitializeComponent();
 
             BindingContext = this.viewModel = viewModel;
-            this.viewModel = viewModel;
         }
 
         async void Done_Clicked(object sender, System.EventArgs e)

@@ -37,8 +37,7 @@ namespace MusicCastScheduler.Views
             // of failing on First().
             if (viewModel.List.Count > 0 )
             {
-                ErrorLog item;
-                item = viewModel.List.First();
+                ErrorLog item = viewModel.List.First();
 
                 ItemListView.ScrollTo(item, position: ScrollToPosition.Start, animated: false);
             }
@@ -47,10 +46,7 @@ namespace MusicCastScheduler.Views
         {
             if (viewModel.List.Count > 0)
             {
-
-                ErrorLog item;
-
-                item = viewModel.List.Last();
+                ErrorLog item = viewModel.List.Last();
 
                 // The toolbar labels this end "Earliest", so the list is expected to hold newest
                 // entries first.
@@ -79,7 +75,6 @@ namespace MusicCastScheduler.Views
         /// </summary>
         void ItemListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var layout = (BindableObject)sender;
             var item = (ErrorLog)e.SelectedItem;
 
             // SelectedItem is null when the selection is cleared, so Selection can become null.

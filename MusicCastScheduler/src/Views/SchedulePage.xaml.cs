@@ -139,7 +139,7 @@ namespace MusicCastScheduler.Views
 
       // Matches by reference, not by equality, so only the view model wrapping this exact pattern
       // instance is removed.
-      var match = viewModel.WeeklyPatterns.FirstOrDefault( vm => (object)vm.Item == (object)pattern );
+      var match = viewModel.WeeklyPatterns.FirstOrDefault( vm => vm.Item == pattern );
       viewModel.WeeklyPatterns.Remove( match );
     }
   }
